@@ -21,7 +21,7 @@ namespace RTLS
         {
             CrcInitialize();
 
-            targetPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\wls_config.ini";//wls_config.ini
+            targetPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "/wls_config.ini";//wls_config.ini
             // GetDirectoryName turns the CodeBase URI into "file:\C:\...". Skipping past the first
             // colon plus one character drops the scheme and its backslash, which leaves a normal
             // drive path.
@@ -49,7 +49,7 @@ namespace RTLS
             }
 
             form_config = new Configuration();
-            configPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\configuration.ini";
+            configPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "/configuration.ini";
             configPath = configPath.Substring(configPath.IndexOf(":") + 2); // remove 'file:\\'
 
             form_config.boot_bool = Convert.ToBoolean(SetAPI.GetINI("Settings", "BootAuto", "false", configPath));
@@ -334,13 +334,13 @@ namespace RTLS
             //storing the log setting by date.
             lastDateStr = DateTime.Now.ToString("yyyy_MM_dd");
 
-            LogPathFileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Log\\Exception" + DateTime.Now.ToString("_yyyy_MM_dd") + "_log.txt";
+            LogPathFileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "/Log/Exception" + DateTime.Now.ToString("_yyyy_MM_dd") + "_log.txt";
             // "file:\" is 6 characters long. This must strip the same prefix as the IndexOf-based
             // trim used for the INI paths.
             LogPathFileName = LogPathFileName.Substring(6); // remove 'file:\\'               
             _DebugLogger.SetFileName(LogPathFileName);
 
-            LogPathFileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Log\\DataRecord" + DateTime.Now.ToString("_yyyy_MM_dd") + "_log.txt";
+            LogPathFileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "/Log/DataRecord" + DateTime.Now.ToString("_yyyy_MM_dd") + "_log.txt";
             LogPathFileName = LogPathFileName.Substring(6); // remove 'file:\\'
             _Record.SetFileName(LogPathFileName);
         }

@@ -20,173 +20,9 @@ namespace RTLS
 	public partial class AnalyzerForm : Form
 	{
 		
-		/// <summary>
-		/// This places a receiver or a beacon on map 2. Receiver slots follow the slots already
-		/// used by map 1.
-		/// </summary>
-		void Map2_MouseDown(object sender, MouseEventArgs e)
-		{
-			
-			 	if(pictureBox2.Image != null)
-	    		{
-			
-		    		
-				   //光標位置就是滑鼠位置
-				 	if(placeyet)
-		    		{
-						// The count is reset to the placed total after every placement, so this
-						// check passes while the two stay in step.
-						if((totalReceiver - _1MapReceiver-_2MapReceiver) < 0){
-							
-							return;
-						}
-				    	
-				    	
-				    	//檢查是否和附近的接收器重疊
-				    	for(int i = 0; i < (_1MapReceiver + _2MapReceiver); i++){
-				    		
-				    		
-				    		//	同層已有Routers存在時, 才檢查
-				    		if( (_1MapReceiver + _2MapReceiver) == 0)  break;
-				    		
-				    		// A click is rejected when it falls strictly inside another receiver's
-				    		// 100x100 box, which means within 50 px of its centre on both axes.
-				    		// For example, a receiver placed at (200,150) blocks a click at
-				    		// (240,120). Px/Py are shared by every map, so receivers on other
-				    		// floors are checked too.
-				    		if((e.X > Px[i] && e.X < (Px[i]+100)) && 
-				    		   (e.Y > Py[i] && e.Y < (Py[i]+100))){
-							if(lan_i==0){
-					    		MessageBox.Show("離Router" + i + "號太近");
-					    		
-							} else {
-					    		MessageBox.Show("Too close to Router["+i+"]");
-							}
-				    			
-				    			return;
-				    		}
-				    		
-				    	}
-				    	
-				    	pixRArray[(_1MapReceiver + _2MapReceiver)] = new PictureBox();
-				    	
-				    	// Px/Py hold the top-left corner of a 100x100 box centred on the click.
-				    	// The 50x50 icon is centred on the same point, at e.X-25.
-				    	Px[(_1MapReceiver + _2MapReceiver)] = e.X-50;
-				    	Py[(_1MapReceiver + _2MapReceiver)] = e.Y-50;
-				    	
-					pixRArray[(_1MapReceiver + _2MapReceiver)].Location = new System.Drawing.Point(e.X-25, e.Y-25);
-					
-					
-						int posX = e.X;
-				    	MessageBox.Show(posX.ToString() + ", " + e.Y.ToString());
-					
-							
-					pixRArray[(_1MapReceiver + _2MapReceiver)].Size = new System.Drawing.Size(50, 50);
-			      		pixRArray[(_1MapReceiver + _2MapReceiver)].Name = "pic" + (_1MapReceiver + _2MapReceiver);
-			      		
-						// Receiver indices 0 to 10 get icons signal1 to signal11. A later receiver
-						// gets no image.
-						switch(_1MapReceiver + _2MapReceiver)
-						{
-							case 0: pixRArray[(_1MapReceiver + _2MapReceiver)].Image = Resources.signal1; break;
-							case 1: pixRArray[(_1MapReceiver + _2MapReceiver)].Image = Resources.signal2; break;
-							case 2: pixRArray[(_1MapReceiver + _2MapReceiver)].Image = Resources.signal3; break;
-							case 3: pixRArray[(_1MapReceiver + _2MapReceiver)].Image = Resources.signal4; break;
-							case 4: pixRArray[(_1MapReceiver + _2MapReceiver)].Image = Resources.signal5; break;
-							case 5: pixRArray[(_1MapReceiver + _2MapReceiver)].Image = Resources.signal6; break;
-							case 6: pixRArray[(_1MapReceiver + _2MapReceiver)].Image = Resources.signal7; break;
-							case 7: pixRArray[(_1MapReceiver + _2MapReceiver)].Image = Resources.signal8; break;
-							case 8: pixRArray[(_1MapReceiver + _2MapReceiver)].Image = Resources.signal9; break;
-							case 9: pixRArray[(_1MapReceiver + _2MapReceiver)].Image = Resources.signal10; break;
-							case 10: pixRArray[(_1MapReceiver + _2MapReceiver)].Image = Resources.signal11; break;
-							default : break;
-						}
-			      		pixRArray[(_1MapReceiver + _2MapReceiver)].SizeMode = PictureBoxSizeMode.StretchImage;
-			      		pixRArray[(_1MapReceiver + _2MapReceiver)].BackColor=System.Drawing.Color.Transparent;
-			      		// Parenting the icon to the map makes Location relative to the map, and
-			      		// the transparent background lets the floor plan show around the icon.
-			      		pixRArray[(_1MapReceiver + _2MapReceiver)].Parent = this.pictureBox2; 
-			      		pixRArray[(_1MapReceiver + _2MapReceiver)].BringToFront(); 
-			      		
-			      		
-			      		// 該樓層Routers數加一
-			      		_2MapReceiver++;
-			      		
-			    	
-			      		// 目前總放置的Routers數
-			      		totalReceiver = (Int16)(_1MapReceiver + _2MapReceiver); 
-				}
-				
-	
-		    		
-		    	
-				/* BEACON SET*/
-		    	if(beaconyet)
-		    	{
-		    		
-						// Each map takes one beacon. This flag is set after the first beacon is
-						// placed.
-						if(_Map2_beaconyet==true)  //限制
-			    			return;
-		    		
-			    		//檢查是否和附近的Routers重疊
-			    	for(int i = 0; i < totalBeacon; i++){
-			    		
-				    	//	同層已有Routers存在時, 才檢查
-				    		if(totalBeacon == 0 ) 
-				    			break;
-				    		
-				    		if((e.X > PBx[i] && e.X < (PBx[i]+100)) && 
-				    		   (e.Y > PBy[i] && e.Y < (PBy[i]+100))){
-						if(lan_i==0){
-				    		MessageBox.Show("離Router" + i + "號太近");
-						
-						} else {
-					    		MessageBox.Show("Too close to Router["+i+"]");							
-						}
-				    			return;
-				    		}
-			    	}
-				    	
-			    	
-				    	// Beacons share one index across maps, in the same way receivers do.
-				    	pixBArray[totalBeacon] = new PictureBox();
-				    	
-				    	PBx[totalBeacon] = e.X-50;
-				    	PBy[totalBeacon] = e.Y-50;
-				    	
-					pixBArray[totalBeacon].Location = new System.Drawing.Point(e.X-25, e.Y-25);
-					
-					
-						int posX = e.X;
-				    	MessageBox.Show(posX.ToString() + ", " + e.Y.ToString());
-					
-							
-					pixBArray[totalBeacon].Size = new System.Drawing.Size(50, 50);
-			      		pixBArray[totalBeacon].Name = "pib" + totalBeacon;
- 						pixBArray[totalBeacon].Image = null;
-
-			      		
-			      		pixBArray[totalBeacon].SizeMode = PictureBoxSizeMode.StretchImage;
-			      		pixBArray[totalBeacon].BackColor=System.Drawing.Color.Transparent;
-			      		pixBArray[totalBeacon].Parent = this.pictureBox2; 
-			      		pixBArray[totalBeacon].BringToFront(); 
-			      		
-			      		// 目前總放置的Beacons數
-			      		totalBeacon++; 
-			      		
-			      		
-			      		// 該樓層限制
-			      		_Map2_beaconyet = true;
-				}
-		    	
-	    		}
-			
-		}
 		
 		/// <summary>
-		/// This is the same as the map 2 handler, but receiver slots follow maps 1 and 2.
+		/// This places the next receiver on map 3, floor index 2, as the other maps do.
 		/// </summary>
 		void Map3_MouseDown(object sender, MouseEventArgs e)
 		{
@@ -197,18 +33,18 @@ namespace RTLS
 				   //光標位置就是滑鼠位置
 				 	if(placeyet)
 		    		{
-						if((totalReceiver - _1MapReceiver-_2MapReceiver-_3MapReceiver) < 0){
+						if(totalReceiver >= MaxRouter){
 							
 							return;
 						}
 				    	
 				    	
 				    	//檢查是否和附近的接收器重疊
-				    	for(int i = 0; i < (_1MapReceiver + _2MapReceiver + _3MapReceiver); i++){
+				    	for(int i = 0; i < totalReceiver; i++){
 				    		
 				    		
 				    		//	同層已有Routers存在時, 才檢查
-				    		if( (_1MapReceiver + _2MapReceiver + _3MapReceiver) == 0)  break;
+				    		if( totalReceiver == 0)  break;
 				    		
 				    		if((e.X > Px[i] && e.X < (Px[i]+100)) && 
 				    		   (e.Y > Py[i] && e.Y < (Py[i]+100))){
@@ -223,46 +59,58 @@ namespace RTLS
 				    		
 				    	}
 				    	
-				    	pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)] = new PictureBox();
+				    	pixRArray[totalReceiver] = new PictureBox();
 				    	
-				    	Px[(_1MapReceiver + _2MapReceiver + _3MapReceiver)] = e.X-50;
-				    	Py[(_1MapReceiver + _2MapReceiver + _3MapReceiver)] = e.Y-50;
+				    	Px[totalReceiver] = e.X-50;
+				    	Py[totalReceiver] = e.Y-50;
+				    	P_Layers[totalReceiver] = 2;
 				    	
-					pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Location = new System.Drawing.Point(e.X-25, e.Y-25);
+					pixRArray[totalReceiver].Location = new System.Drawing.Point(e.X-25, e.Y-25);
 					
 					
 						int posX = e.X;
 				    	MessageBox.Show(posX.ToString() + ", " + e.Y.ToString());
 					
 							
-					pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Size = new System.Drawing.Size(50, 50);
-			      		pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Name = "pic" + (_1MapReceiver + _2MapReceiver + _3MapReceiver);
-			      		switch(_1MapReceiver + _2MapReceiver + _3MapReceiver)
+					pixRArray[totalReceiver].Size = new System.Drawing.Size(50, 50);
+			      		pixRArray[totalReceiver].Name = "pic" + totalReceiver;
+			      		switch(totalReceiver)
 						{
-							case 0: pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Image = Resources.signal1; break;
-							case 1: pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Image = Resources.signal2; break;
-							case 2: pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Image = Resources.signal3; break;
-							case 3: pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Image = Resources.signal4; break;
-							case 4: pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Image = Resources.signal5; break;
-							case 5: pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Image = Resources.signal6; break;
-							case 6: pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Image = Resources.signal7; break;
-							case 7: pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Image = Resources.signal8; break;
-							case 8: pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Image = Resources.signal9; break;
-							case 9: pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Image = Resources.signal10; break;
-							case 10: pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Image = Resources.signal11; break;
+							case 0: pixRArray[totalReceiver].Image = Resources.signal1; break;
+							case 1: pixRArray[totalReceiver].Image = Resources.signal2; break;
+							case 2: pixRArray[totalReceiver].Image = Resources.signal3; break;
+							case 3: pixRArray[totalReceiver].Image = Resources.signal4; break;
+							case 4: pixRArray[totalReceiver].Image = Resources.signal5; break;
+							case 5: pixRArray[totalReceiver].Image = Resources.signal6; break;
+							case 6: pixRArray[totalReceiver].Image = Resources.signal7; break;
+							case 7: pixRArray[totalReceiver].Image = Resources.signal8; break;
+							case 8: pixRArray[totalReceiver].Image = Resources.signal9; break;
+							case 9: pixRArray[totalReceiver].Image = Resources.signal10; break;
+							case 10: pixRArray[totalReceiver].Image = Resources.signal11; break;
 							default : break;
 							
 						}
-			      		pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].SizeMode = PictureBoxSizeMode.StretchImage;
-			      		pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].BackColor=System.Drawing.Color.Transparent;
-			      		pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].Parent = this.pictureBox3; 
-			      		pixRArray[(_1MapReceiver + _2MapReceiver + _3MapReceiver)].BringToFront(); 
-			      		
-			      		// 該樓層Routers數加一
-			      		_3MapReceiver++;
+			      		pixRArray[totalReceiver].SizeMode = PictureBoxSizeMode.StretchImage;
+			      		pixRArray[totalReceiver].BackColor=System.Drawing.Color.Transparent;
+			      		pixRArray[totalReceiver].Parent = this.pictureBox3; 
+			      		pixRArray[totalReceiver].BringToFront(); 
+			      		pixRArray[totalReceiver].Click += new EventHandler(pic_Click);
+
+			      		routerinfo[totalReceiver] = new RouterInfo();
+			      		routerinfo[totalReceiver].pixGArray = new PictureBox();
+			      		routerinfo[totalReceiver].pixGArray.Location = new System.Drawing.Point(Px[totalReceiver] + 50, Py[totalReceiver] + 50);
+			      		routerinfo[totalReceiver].pixGArray.Size = new System.Drawing.Size(0, 0);
+			      		routerinfo[totalReceiver].pixGArray.Image = Group_Image[0];
+			      		routerinfo[totalReceiver].groupNum = 1;
+			      		routerinfo[totalReceiver].pixGArray.SizeMode = PictureBoxSizeMode.AutoSize;
+			      		routerinfo[totalReceiver].pixGArray.BackColor = Color.Transparent;
+			      		SetPictureBoxTransparent(routerinfo[totalReceiver].pixGArray, routerinfo[totalReceiver].pixGArray.Image);
+			      		pictureBox3.Controls.Add(routerinfo[totalReceiver].pixGArray);
+			      		routerinfo[totalReceiver].pixGArray.BringToFront();
+			      		routerinfo[totalReceiver].pixGArray.Visible = puzzyet;
 			      		
 			      		// 目前總放置的Routers數
-			      		totalReceiver = (Int16)(_1MapReceiver + _2MapReceiver + _3MapReceiver); 
+			      		totalReceiver++; 
 				}
 				
 	
@@ -406,7 +254,7 @@ namespace RTLS
 			
 				// Only the floor selected in floorsNum must have receivers placed.
 				if(ret==0){
-					if(_1MapReceiver == 0){
+					if(Array.IndexOf(P_Layers, (int)0, 0, totalReceiver) < 0){
 						
 						MessageBox.Show("Please place routers.");	
 						return;
@@ -414,7 +262,7 @@ namespace RTLS
 				
 				} else if(ret==1){
 					
-					if(_2MapReceiver == 0){
+					if(Array.IndexOf(P_Layers, (int)1, 0, totalReceiver) < 0){
 						
 						
 						MessageBox.Show("Please place routers on 2F.");	
@@ -422,7 +270,7 @@ namespace RTLS
 					}
 				} else if(ret==2){
 					
-					if(_3MapReceiver == 0){
+					if(Array.IndexOf(P_Layers, (int)2, 0, totalReceiver) < 0){
 						
 						MessageBox.Show("Please place routers on 3F.");	
 						return;
@@ -478,7 +326,15 @@ namespace RTLS
 			 
 			string initag_str = "";
 			
-			serialPort.PortName = ports[COM_list.SelectedIndex];
+			for(int c = 0; c < form_config.list_com.Length; c++)
+			{
+			if(!form_config.list_com[c].chked) continue;
+			comPoll[c] = new COMPoll();
+			comPoll[c].serialPort = new SerialPort();
+			comPoll[c].p_start_index = form_config.list_com[c].p_start_index;
+			comPoll[c].p_end_index = form_config.list_com[c].p_end_index;
+			serialPort = comPoll[c].serialPort;
+			serialPort.PortName = form_config.list_com[c].portName;
 			
 			// The serial line runs at 115200 baud, 8N1, and the RTU master is created only after
 			// the port opens.
@@ -498,7 +354,6 @@ namespace RTLS
 				} else {
 				MessageBox.Show( DateTime.Now.ToString()+" =>Open "+ serialPort.PortName+"!\r\n");
 				}
-				COM_list.Enabled = false;
 			}
 			catch(Exception ex)
 			{
@@ -510,12 +365,13 @@ namespace RTLS
 	
 			// This flag is set before the poll thread starts, so the thread sees it on its first
 			// pass.
-			cleanbuf_flag = true;
+			comPoll[c].cleanbuf_flag = true;
 			
 
-			PollThread_Go = true; 
+			comPoll[c].polltask_flag = true; 
 			PollThread = new System.Threading.Thread(TimerPollTask);
-			PollThread.Start();
+			PollThread.Start(c);
+			}
 				
 			//網路
 			
@@ -542,6 +398,8 @@ namespace RTLS
 				// create modbus slave 
 				slave = ModbusTcpSlave.CreateTcp(slaveID, slaveTcpListener); 
 				slave.DataStore = Modbus.Data.DataStoreFactory.CreateDefaultDataStore();
+				slave.ModbusSlaveRequestReceived += Modbus_Request_Event;
+				slave.DataStore.DataStoreWrittenTo += Modbus_DataStoreWriteTo;
 				//listen		
 				slave.Listen(); 
 				
@@ -631,9 +489,8 @@ namespace RTLS
 			    			{	
 								TagTimerEnable[i] = false;
 								calendarList["TimerEn_t", i].Value = TagTimerEnable[i];		
-								calendarList["Time_t", i].Value = "";			
-								calendarList["From_t", i].Value = "";	
-								calendarList["End_t", i].Value = "";		
+								calendarList["In_t", i].Value = "";	
+								calendarList["Out_t", i].Value = "";		
 								
 							}
 						}
@@ -749,6 +606,8 @@ namespace RTLS
 								groupinfo[routerinfo[i].groupNum - 1].index++;
 								
 							}
+							
+							new System.Threading.Thread(check_sn_update).Start();
 		    			
 		}
 		

@@ -1,7 +1,6 @@
 namespace RTLS
 {
     using LoggerCSharp;
-    using nModbusPC;
     using RTLS.Properties;
     using System;
     using System.Drawing;

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Reflection;
 using System.IO;
 using System.Diagnostics;
-using nModbusPC;
 using Modbus.Data;
 using Modbus.Device;
 using System.Net.Sockets;
@@ -98,14 +97,14 @@ namespace RTLS
                 if (!dt.ToString("yyyy_MM_dd").Equals(lastDateStr))
                 {
                     lastDateStr = dt.ToString("yyyy_MM_dd");
-                    LogPathFileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Log\\Exception" + dt.ToString("_yyyy_MM_dd") + "_log.txt";
+                    LogPathFileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "/Log/Exception" + dt.ToString("_yyyy_MM_dd") + "_log.txt";
                     // CodeBase is a file URI, so GetDirectoryName returns a path starting with
                     // "file:\". Cutting those six characters leaves a local path, e.g.
                     // "file:\C:\App" becomes "C:\App".
                     LogPathFileName = LogPathFileName.Substring(6);
                     _DebugLogger.SetFileName(LogPathFileName);
 
-                    LogPathFileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Log\\DataRecord" + dt.ToString("_yyyy_MM_dd") + "_log.txt";
+                    LogPathFileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "/Log/DataRecord" + dt.ToString("_yyyy_MM_dd") + "_log.txt";
                     LogPathFileName = LogPathFileName.Substring(6);
                     _Record.SetFileName(LogPathFileName);
                 }

@@ -12,8 +12,7 @@ using Utils.Components;
 using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using Modbus.Device;
-using Classic.UdpLibrary;
-using LoggerLibraryCSharp;
+using LoggerCSharp;
 using System.Diagnostics.Eventing.Reader;
 using System.Security.AccessControl;
 using System.Security.Principal;
@@ -76,9 +75,6 @@ namespace RTLS
 				RTLS.Properties.Resources.g_4, RTLS.Properties.Resources.g_5, RTLS.Properties.Resources.g_6,
 				RTLS.Properties.Resources.g_7, RTLS.Properties.Resources.g_8, RTLS.Properties.Resources.g_9,
 				RTLS.Properties.Resources.g_10 };
-
-		//csv variables
-		private SetxlsAPI cxls;
 
 		//router polling variables
 		private System.Threading.Timer Polltimer;

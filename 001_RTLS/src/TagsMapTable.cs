@@ -69,7 +69,7 @@ namespace RTLS
 			this.toolTip1.SetToolTip(this.del_all, this.language[this.language_index, 9]);
 			this.search_label.Text = this.language[this.language_index, 10];
 			this.prompt_lab.Text = this.language[this.language_index, 11];
-			this.LogPathFileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\Log\\Exception" + DateTime.Now.ToString("_yyyy_MM_dd") + "_log.txt";
+			this.LogPathFileName = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "/Log/Exception" + DateTime.Now.ToString("_yyyy_MM_dd") + "_log.txt";
 			// CodeBase is a file URI, so the directory comes back as "file:\C:\app". Dropping the
 			// first six characters leaves "C:\app".
 			this.LogPathFileName = this.LogPathFileName.Substring(6);
@@ -84,7 +84,7 @@ namespace RTLS
 			{
 				this.COM_list.SelectedIndex = 0;
 			}
-			this.targetPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\wls_config.ini";
+			this.targetPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "/wls_config.ini";
 			// This is the same prefix removal as for the log path. For
 			// "file:\C:\app\wls_config.ini" the first ":" is at index 4, so the substring starts
 			// at 6.

@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace RTLS.Tests
+{
+    /// <summary>
+    /// Drives the analyzer as the program does (the form built as Program.Main builds it, its own
+    /// handlers) and answers its modal dialogs, recording what they said.
+    /// </summary>
+    static class Harness
+    {
+        public static readonly string ExeDir = Path.GetDirectoryName(typeof(AnalyzerForm).Assembly.Location);
+        public static readonly string WlsConfig = Path.Combine(ExeDir, "wls_config.ini");
+        public static readonly string Configuration = Path.Combine(ExeDir, "configuration.ini");
+
+        /// <summary>Texts of the message boxes shown since the last Reset.</summary>
+        public static readonly List<string> Messages = new List<string>();
+        /// <summary>How the next modal dialogs are answered; null answers message boxes with OK.</summary>
+        public static Func<Form, DialogResult> Answer;
+
+        private static System.Windows.Forms.Timer answerer;
+
+        public static void Reset(string wlsConfig, string configuration)
+        {
+            // The program trims its INI and log paths to relative ones, resolved from the root.
+            Environment.CurrentDirectory = "/";
+            Directory.CreateDirectory(Path.Combine(ExeDir, "Log"));
+            File.WriteAllText(WlsConfig, wlsConfig.Replace("\n", "\r\n"));
+            File.WriteAllText(Configuration, configuration.Replace("\n", "\r\n"));
+            Messages.Clear();
+            Answer = null;
+            if (answerer == null)
+            {
+                answerer = new System.Windows.Forms.Timer();
+                answerer.Interval = 50;
+                answerer.Tick += AnswerDialogs;
+            }
+            answerer.Start();
+        }
+
+        private static void AnswerDialogs(object sender, EventArgs e)
+        {
+            foreach (Form form in new List<Form>(EnumerateForms()))
+            {
+                if (!form.Modal || !form.Visible)
+                    continue;
+                FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                if (text != null)
+                    Messages.Add((string)text.GetValue(form));
+                form.DialogResult = Answer == null ? DialogResult.OK : Answer(form);
+            }
+        }
+
+        private static IEnumerable<Form> EnumerateForms()
+        {
+            foreach (Form form in Application.OpenForms)
+                yield return form;
+        }
+
+        /// <summary>The analyzer's main window, built and loaded as Program.Main does.</summary>
+        public static AnalyzerForm Start()
+        {
+            AnalyzerForm form = new AnalyzerForm();
+            form.Show();
+            Pump(() => false, 200);
+            return form;
+        }
+
+        public static void Pump(Func<bool> done, int milliseconds)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!done() && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+        }
+
+        public static T Get<T>(object target, string name)
+        {
+            return (T)Member(target, name).GetValue(target);
+        }
+
+        public static void Set(object target, string name, object value)
+        {
+            Member(target, name).SetValue(target, value);
+        }
+
+        public static object Call(object target, string name, params object[] args)
+        {
+            MethodInfo method = target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            return method.Invoke(target, args);
+        }
+
+        private static FieldInfo Member(object target, string name)
+        {
+            for (Type type = target.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+                if (field != null)
+                    return field;
+            }
+            throw new MissingFieldException(target.GetType().Name, name);
+        }
+    }
+}
