@@ -234,14 +234,14 @@ namespace RTLS
                             // From here on, update_sn names the round being positioned.
                             update_sn[Mconvert_tid - 1] = nodeinfo[Mconvert_tid - 1].sn[R_id - 1]; 
 
-                            // Each tag owns six input registers starting at 1202 + (tag - 1) * 6:
+                            // Each tag owns six input registers starting at 0x4ba (1210) + (tag - 1) * 6:
                             // +0 type code, +1 tag number, +2 X, +3 Y, +4 alarm and power, and +5
                             // round number with the method code in the high byte. Tag 3 uses
-                            // registers 1214 to 1219.
-                            slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 1] = (ushort)latestid;
+                            // registers 1222 to 1227.
+                            slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 1] = (ushort)latestid;
                             // Writing the plain round number first clears the previous method
                             // code, so the OR applied below shows only this round's method.
-                            slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 5] = (ushort)(update_sn[latestid - 1]);
+                            slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 5] = (ushort)(update_sn[latestid - 1]);
 
                             tagslist_sn["SN_r", (int)latestid - 1].Value = update_sn[latestid - 1].ToString("X");
 
@@ -280,16 +280,16 @@ namespace RTLS
                             switch (TagsList["Type_r", (int)latestid - 1].Value.ToString())
                             {
                                 case "T01":
-                                    slave.DataStore.InputRegisters[1202 + (latestid - 1) * 6] = 1;
+                                    slave.DataStore.InputRegisters[0x4ba + (latestid - 1) * 6] = 1;
                                     break;
                                 case "T02":
-                                    slave.DataStore.InputRegisters[1202 + (latestid - 1) * 6] = 2;
+                                    slave.DataStore.InputRegisters[0x4ba + (latestid - 1) * 6] = 2;
                                     break;
                                 case "T03":
-                                    slave.DataStore.InputRegisters[1202 + (latestid - 1) * 6] = 3;
+                                    slave.DataStore.InputRegisters[0x4ba + (latestid - 1) * 6] = 3;
                                     break;
                                 case "T04":
-                                    slave.DataStore.InputRegisters[1202 + (latestid - 1) * 6] = 4;
+                                    slave.DataStore.InputRegisters[0x4ba + (latestid - 1) * 6] = 4;
                                     break;
                                 default://"Router":
                                     break;
@@ -463,13 +463,13 @@ namespace RTLS
                                         }
                                         // Register coordinates carry a +50 offset over Px and Py;
                                         // a receiver at Px 120 is published as 170.
-                                        slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 2] = (ushort)(Convert.ToInt32(Px[maxRSSI_pos[latestid - 1][0] - 1]) + 50);
-                                        slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 3] = (ushort)(Convert.ToInt32(Py[maxRSSI_pos[latestid - 1][0] - 1]) + 50);
+                                        slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 2] = (ushort)(Convert.ToInt32(Px[maxRSSI_pos[latestid - 1][0] - 1]) + 50);
+                                        slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 3] = (ushort)(Convert.ToInt32(Py[maxRSSI_pos[latestid - 1][0] - 1]) + 50);
 
                                         // The high byte of register +5 records the method, 1 to 5
                                         // for one to five receivers. Round 0x2A positioned by one
                                         // receiver reads 0x012A.
-                                        slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 5] = (ushort)((int)(slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 5]) | 0x100);
+                                        slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 5] = (ushort)((int)(slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 5]) | 0x100);
                                         _Record.WriteLog(strAdminTime + ", Tag No." + latestid + "<" + maxRSSI_pos[latestid - 1][0].ToString() + "-->:( " + (Convert.ToInt32(Px[maxRSSI_pos[latestid - 1][0] - 1]) + 50 - 13) + ", " + (Convert.ToInt32(Py[maxRSSI_pos[latestid - 1][0] - 1]) + 50 - 13) + " )\r\n");
                                         _Record.WriteLog("(------case 1_points:(" + (Convert.ToInt32(Px[maxRSSI_pos[latestid - 1][0] - 1]) + 50 - 13).ToString() + ", " + (Convert.ToInt32(Py[maxRSSI_pos[latestid - 1][0] - 1]) + 50 - 13).ToString() + " )\r\n");
 
@@ -573,11 +573,11 @@ namespace RTLS
                                         peoArray[latestid - 1] = obj;
                                     }
                                     
-                                    slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 2] = (ushort)(x_var);
-                                    slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 3] = (ushort)(y_var);
+                                    slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 2] = (ushort)(x_var);
+                                    slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 3] = (ushort)(y_var);
 
                                     // 0x200 marks the two-receiver method.
-                                    slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 5] = (ushort)((int)(slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 5]) | 0x200);
+                                    slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 5] = (ushort)((int)(slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 5]) | 0x200);
 
                                     
                                     _Record.WriteLog(strAdminTime + ", Tag No." + latestid + "<" + maxRSSI_pos[latestid - 1][0].ToString() + maxRSSI_pos[latestid - 1][1].ToString() + "->:");
@@ -864,11 +864,11 @@ namespace RTLS
                                         peoArray[latestid - 1] = obj;
                                     }
 
-                                    slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 2] = (ushort)(x_var);
-                                    slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 3] = (ushort)(y_var);
+                                    slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 2] = (ushort)(x_var);
+                                    slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 3] = (ushort)(y_var);
 
                                     // 0x300 marks the three-receiver method.
-                                    slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 5] = (ushort)((int)(slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 5]) | 0x300);
+                                    slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 5] = (ushort)((int)(slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 5]) | 0x300);
 
                                     if ((focusIndex != 0) && (focusIndex == latestid))
                                     {
@@ -1213,11 +1213,11 @@ namespace RTLS
                                     peoArray[latestid - 1] = obj;
                                 }
 
-                                slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 2] = (ushort)(x_var);
-                                slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 3] = (ushort)(y_var);
+                                slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 2] = (ushort)(x_var);
+                                slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 3] = (ushort)(y_var);
 
                                 // 0x400 marks the four-receiver method.
-                                slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 5] = (ushort)((int)(slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 5]) | 0x400);
+                                slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 5] = (ushort)((int)(slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 5]) | 0x400);
                                 if ((focusIndex != 0) && (focusIndex == latestid))
                                 {
                                     peoArray[latestid - 1].Image = global::RTLS.Properties.Resources.people_p;
@@ -1530,11 +1530,11 @@ namespace RTLS
                                     peoArray[latestid - 1] = obj;
                                 }
                                 
-                                slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 2] = (ushort)(x_var);
-                                slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 3] = (ushort)(y_var);
+                                slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 2] = (ushort)(x_var);
+                                slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 3] = (ushort)(y_var);
 
                                 // 0x500 marks the five-receiver method.
-                                slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 5] = (ushort)((int)(slave.DataStore.InputRegisters[1202 + ((latestid - 1) * 6) + 5]) | 0x500);
+                                slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 5] = (ushort)((int)(slave.DataStore.InputRegisters[0x4ba + ((latestid - 1) * 6) + 5]) | 0x500);
 
                                 if ((focusIndex != 0) && (focusIndex == latestid))
                                 {
@@ -1711,7 +1711,7 @@ namespace RTLS
 
                         // Register +4 packs the alarm flag into the high byte and the low byte of
                         // power into the low byte: alarm 1 with power 0x5A reads 0x015A.
-                        slave.DataStore.InputRegisters[1202 + (((int)Mconvert_tid - 1) * 6) + 4] = (ushort)(((nodeinfo[Mconvert_tid - 1].alarm[R_id - 1] << 8) & 0xFF00) + (nodeinfo[Mconvert_tid - 1].power[R_id - 1] & 0xFF));
+                        slave.DataStore.InputRegisters[0x4ba + (((int)Mconvert_tid - 1) * 6) + 4] = (ushort)(((nodeinfo[Mconvert_tid - 1].alarm[R_id - 1] << 8) & 0xFF00) + (nodeinfo[Mconvert_tid - 1].power[R_id - 1] & 0xFF));
 
                         /*-----Alarm Filer-----*/
                         if ((nodeinfo[Mconvert_tid - 1].alarm[R_id - 1] == 1) && (alarmStatus[Mconvert_tid - 1] == false))

@@ -14,8 +14,10 @@ namespace Receivers
         // A silence this long (ms) ends any partial frame, as the gap between RTU frames does.
         private const int FrameGapMs = 50;
 
-        // Received strength model: dBm = -40 - 25 * log10(max(d, 10) / 50), d in map pixels.
-        private const double HearingLimitDbm = -90;
+        // Received strength model: dBm = -40 - 50 * log10(max(d, 10) / 50), d in map pixels; the
+        // exponent matches the analyzer's default 3-point n of 0.04 (a distance ratio of
+        // 10^(-0.02 * dBm difference)).
+        private const double HearingLimitDbm = -100;
         private const int MaxTagsPerReply = 9;
         private const byte TagPower = 0x5A;
         private const byte StatusNormal = 0x01;
@@ -236,7 +238,7 @@ namespace Receivers
                 }
 
                 double distance = Math.Sqrt((tag.X - receiver.X) * (tag.X - receiver.X) + (tag.Y - receiver.Y) * (tag.Y - receiver.Y));
-                double model = -40 - 25 * Math.Log10(Math.Max(distance, 10) / 50);
+                double model = -40 - 50 * Math.Log10(Math.Max(distance, 10) / 50);
                 if (model < HearingLimitDbm)
                 {
                     continue;

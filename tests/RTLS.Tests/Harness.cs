@@ -26,10 +26,14 @@ namespace RTLS.Tests
         public static Func<Form, DialogResult> Answer;
 
         private static System.Windows.Forms.Timer answerer;
+        private static readonly List<AnalyzerForm> started = new List<AnalyzerForm>();
 
         public static void Reset(string wlsConfig, string configuration)
         {
             // The program trims its INI and log paths to relative ones, resolved from the root.
+            foreach (AnalyzerForm form in started)
+                Stop(form);
+            started.Clear();
             Environment.CurrentDirectory = "/";
             Directory.CreateDirectory(Path.Combine(ExeDir, "Log"));
             File.WriteAllText(WlsConfig, wlsConfig.Replace("\n", "\r\n"));
@@ -68,9 +72,20 @@ namespace RTLS.Tests
         public static AnalyzerForm Start()
         {
             AnalyzerForm form = new AnalyzerForm();
+            started.Add(form);
             form.Show();
             Pump(() => false, 200);
             return form;
+        }
+
+        /// <summary>Ends a run as closing the window does, and frees the Modbus TCP port.</summary>
+        public static void Stop(AnalyzerForm form)
+        {
+            if (!form.IsDisposed)
+                form.Close();
+            System.Net.Sockets.TcpListener listener = Get<System.Net.Sockets.TcpListener>(form, "slaveTcpListener");
+            if (listener != null)
+                listener.Stop();
         }
 
         public static void Pump(Func<bool> done, int milliseconds)

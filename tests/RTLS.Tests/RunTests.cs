@@ -1,0 +1,162 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Modbus.Device;
+using Xunit;
+
+namespace RTLS.Tests
+{
+    public class RunTests
+    {
+        public const string ThreeReceiversTwoTags =
+            "[RouterSet]\nTotalRouters=3\nRNo1=150,150,0\nRNo2=450,150,0\nRNo3=300,400,0\n" +
+            "[RouterGroup]\nRNo1=1\nRNo2=1\nRNo3=1\n[Groupfun]\nGNo1=2\n" +
+            "[TagSet]\nTotalTags=2\nTagNo1=1A05,Alice\nTagNo2=1B07,Bob\n[TagType]\nTagNo1=T02\nTagNo2=T01\n";
+        public const string Layout = "R 1 150 150 0\nR 2 450 150 0\nR 3 300 400 0\nT 1A05 220 200 0\nT 1B07 400 330 0\n";
+
+        public static string LayoutFile(string layout)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            File.WriteAllText(path, layout);
+            return path;
+        }
+
+        /// <summary>Run with the receivers' line checked in the configuration, then every tag enabled on the timing page.</summary>
+        public static AnalyzerForm Run(string port)
+        {
+            AnalyzerForm form = Harness.Start();
+            Configuration config = Harness.Get<Configuration>(form, "form_config");
+            config.list_com[0].chked = true;
+            config.list_com[0].portName = port;
+            Harness.Call(form, "btn_Run_Click", null, EventArgs.Empty);
+            DataGridView calendar = Harness.Get<DataGridView>(form, "calendarList");
+            for (int row = 0; row < calendar.RowCount; row++)
+            {
+                calendar[1, row].Value = true;
+                Harness.Call(form, "calendarList_CellMouseUp", calendar, new DataGridViewCellMouseEventArgs(1, row, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
+            }
+            return form;
+        }
+
+        public static string Log(string name)
+        {
+            return File.ReadAllText(Path.Combine(Harness.ExeDir, "Log", name + DateTime.Now.ToString("_yyyy_MM_dd") + "_log.txt"), System.Text.Encoding.GetEncoding("big5"));
+        }
+
+        [Fact]
+        public void RunPollsTheReceiversAndPublishesEachTagOnItsMap()
+        {
+            Harness.Reset(ThreeReceiversTwoTags, StartTests.English);
+            using (new SerialLine("/dev/ttyUSB0", "Receivers", LayoutFile(Layout)))
+            using (AnalyzerForm form = Run("/dev/ttyUSB0"))
+            {
+                ModbusSlave slave = Harness.Get<ModbusSlave>(form, "slave");
+                PictureBox[] tags = Harness.Get<PictureBox[]>(form, "peoArray");
+                Harness.Pump(() => slave.DataStore.InputRegisters[0x4ba + 1] == 1 && tags[0] != null && tags[0].Parent != null, 20000);
+                Harness.Pump(() => false, 3000);
+
+                Assert.Same(Harness.Get<Image[]>(form, "RImage")[0], Harness.Get<PictureBox[]>(form, "pixRArray")[0].Image);
+                Assert.Equal(new ushort[] { 3, 150, 150 }, new[] { slave.DataStore.InputRegisters[1001], slave.DataStore.InputRegisters[1002], slave.DataStore.InputRegisters[1003] });
+                Assert.Equal(2, slave.DataStore.InputRegisters[1201]);
+                Assert.Equal(2, slave.DataStore.InputRegisters[0x4ba]);
+                Assert.Equal(1, slave.DataStore.InputRegisters[0x4ba + 1]);
+                Assert.InRange(slave.DataStore.InputRegisters[0x4ba + 2], 150, 300);
+                Assert.InRange(slave.DataStore.InputRegisters[0x4ba + 3], 120, 280);
+                Assert.Same(Harness.Get<PictureBox>(form, "pictureBox1"), tags[0].Parent);
+                Assert.StartsWith("Alice,", Harness.Get<Label[]>(form, "peoLabel")[0].Text);
+                Assert.Contains("TID[1]----Update", Log("DataRecord"));
+                Harness.Stop(form);
+            }
+        }
+
+        [Fact]
+        public void ReceiverThatDoesNotAnswerShowsLost()
+        {
+            Harness.Reset(ThreeReceiversTwoTags, StartTests.English);
+            using (new SerialLine("/dev/ttyUSB0", "Receivers", LayoutFile("R 1 150 150 0\nR 2 450 150 0\nT 1A05 220 200 0\n")))
+            using (AnalyzerForm form = Run("/dev/ttyUSB0"))
+            {
+                PictureBox[] receivers = Harness.Get<PictureBox[]>(form, "pixRArray");
+                Harness.Pump(() => false, 3000);
+                Assert.Same(Harness.Get<Image[]>(form, "RImage")[1], receivers[1].Image);
+                Assert.Same(Harness.Get<Image[]>(form, "RImage_BK")[2], receivers[2].Image);
+                Assert.Contains("Read Router[3] Buffer Timeout", Log("DataRecord"));
+                Harness.Stop(form);
+            }
+        }
+
+        [Fact]
+        public void FrameOfWrongLengthIsLoggedAndDropped()
+        {
+            Harness.Reset(ThreeReceiversTwoTags, StartTests.English);
+            using (AnalyzerForm form = Harness.Start())
+            {
+                Harness.Call(form, "DoAOUpdate", new object[] { new ushort[] { 9, 68, 1, 2, 0, 0, 0xC4 } });
+                Assert.Contains("00 C4 ---資料長度錯誤!", Log("Exception"));
+                Harness.Stop(form);
+            }
+        }
+
+        [Fact]
+        public void StopEndsPollingClosesThePortClearsTagsAndSavesTimingFlags()
+        {
+            Harness.Reset(ThreeReceiversTwoTags, StartTests.English);
+            using (new SerialLine("/dev/ttyUSB0", "Receivers", LayoutFile(Layout)))
+            using (AnalyzerForm form = Run("/dev/ttyUSB0"))
+            {
+                Harness.Pump(() => false, 2000);
+                Harness.Call(form, "btn_stop_Click", null, EventArgs.Empty);
+                Harness.Pump(() => false, 1000);
+
+                COMPoll poll = Harness.Get<COMPoll[]>(form, "comPoll")[0];
+                Assert.False(poll.polltask_flag);
+                Assert.False(poll.serialPort.IsOpen);
+                Assert.Equal(0, Harness.Get<DataGridView>(form, "TagsList").RowCount);
+                Assert.Null(Harness.Get<PictureBox[]>(form, "peoArray")[0]);
+                Assert.Same(Harness.Get<Image[]>(form, "RImage_BK")[0], Harness.Get<PictureBox[]>(form, "pixRArray")[0].Image);
+                Assert.Equal("Y", SetAPI.GetINI("TagTiming", "TagNo2", "", Harness.WlsConfig));
+                Harness.Stop(form);
+            }
+        }
+
+        [Fact]
+        public void ModbusClientReadsReceiversAndTagsAndWritesHoldingRegisters()
+        {
+            Harness.Reset(ThreeReceiversTwoTags, StartTests.English);
+            using (new SerialLine("/dev/ttyUSB0", "Receivers", LayoutFile(Layout)))
+            using (AnalyzerForm form = Run("/dev/ttyUSB0"))
+            {
+                ModbusSlave slave = Harness.Get<ModbusSlave>(form, "slave");
+                Harness.Pump(() => slave.DataStore.InputRegisters[0x4ba + 1] == 1, 20000);
+                ushort[] receivers = null, tags = null;
+                Thread client = new Thread(() =>
+                {
+                    using (ModbusClient modbus = new ModbusClient())
+                    {
+                        receivers = modbus.ReadInputRegisters(1000, 7);
+                        tags = modbus.ReadInputRegisters(1200, 11);
+                        modbus.WriteHoldingRegister(0, 4);
+                    }
+                });
+                client.Start();
+                Harness.Pump(() => !client.IsAlive, 5000);
+
+                Assert.Equal(new ushort[] { 3, 150, 150, 450, 150, 300, 400 }, receivers);
+                Assert.Equal(2, tags[0]);
+                Assert.Equal(new ushort[] { 2, 1 }, new[] { tags[9], tags[10] });
+                Assert.Equal(4, slave.DataStore.HoldingRegisters[1]);
+                Assert.Contains(Handlers(slave, "ModbusSlaveRequestReceived"), m => m == "Modbus_Request_Event");
+                Assert.Contains(Handlers(slave.DataStore, "DataStoreWrittenTo"), m => m == "Modbus_DataStoreWriteTo");
+                Harness.Stop(form);
+            }
+        }
+
+        private static string[] Handlers(object source, string name)
+        {
+            Delegate handlers = Harness.Get<Delegate>(source, name);
+            return Array.ConvertAll(handlers.GetInvocationList(), d => d.Method.Name);
+        }
+    }
+}
