@@ -222,7 +222,9 @@ namespace RTLS
   			ofgMap2.InitialDirectory  = @path0;
   			pictureBox2.ImageLocation = ofgMap2.FileName;
 			if (ofgMap2.ShowDialog() == DialogResult.OK){
-			    	Bitmap image= new Bitmap(ofgMap2.FileName);
+			    	Bitmap image;
+			    	// A file that is not an image leaves the map as it was, as on map 1.
+			    	try { image= new Bitmap(ofgMap2.FileName); } catch (Exception) { return; }
 			           pictureBox2.SizeMode=PictureBoxSizeMode.AutoSize;//設定為圖檔大小
 			           pictureBox2.Image=image;
 			}
@@ -239,7 +241,9 @@ namespace RTLS
   			ofgMap3.InitialDirectory  = @path0;
   			pictureBox3.ImageLocation = ofgMap3.FileName;
 			if (ofgMap3.ShowDialog() == DialogResult.OK){
-			    	Bitmap image= new Bitmap(ofgMap3.FileName);
+			    	Bitmap image;
+			    	// A file that is not an image leaves the map as it was, as on map 1.
+			    	try { image= new Bitmap(ofgMap3.FileName); } catch (Exception) { return; }
 			           pictureBox3.SizeMode=PictureBoxSizeMode.AutoSize;//設定為圖檔大小
 			           pictureBox3.Image=image;
 			}

@@ -58,7 +58,9 @@ namespace RTLS.Tests
                 FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                 if (text != null)
                     Messages.Add((string)text.GetValue(form));
-                form.DialogResult = Answer == null ? DialogResult.OK : Answer(form);
+                DialogResult result = Answer == null ? DialogResult.OK : Answer(form);
+                if (result != DialogResult.None)
+                    form.DialogResult = result;
             }
         }
 
@@ -66,6 +68,29 @@ namespace RTLS.Tests
         {
             foreach (Form form in Application.OpenForms)
                 yield return form;
+        }
+
+        /// <summary>Answers a file dialog by typing the path into its file name box and pressing Open.</summary>
+        public static DialogResult ChooseFile(Form dialog, string path)
+        {
+            foreach (Control control in dialog.Controls)
+            {
+                if (control.GetType() == typeof(ComboBox) && control.Text == "")
+                    control.Text = path;
+            }
+            foreach (Control control in dialog.Controls)
+            {
+                if (control is Button && control.Text == "Open")
+                    ((Button)control).PerformClick();
+            }
+            return DialogResult.None;
+        }
+
+        /// <summary>Presses a dialog's button, as a user's click does.</summary>
+        public static DialogResult Press(Form dialog, string button)
+        {
+            Get<Button>(dialog, button).PerformClick();
+            return DialogResult.None;
         }
 
         /// <summary>The analyzer's main window, built and loaded as Program.Main does.</summary>
