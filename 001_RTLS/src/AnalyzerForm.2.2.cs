@@ -63,10 +63,11 @@ namespace RTLS
             form_config.r400rssi_bool = Convert.ToBoolean(SetAPI.GetINI("Settings", "disR400rssi", "false", configPath));
             polltimeout = Convert.ToInt32(SetAPI.GetINI("Settings", "polltimeout", "60", configPath));
             move_bound = Convert.ToInt32(SetAPI.GetINI("Settings", "movebound", "0", configPath));
-            tags_channel = Convert.ToByte(SetAPI.GetINI("Settings", "tagsChannel", "4", configPath));
-            // The power setting is read as hexadecimal, so the default "F" is 15.
+            tags_channel = Convert.ToByte(SetAPI.GetINI("Settings", "tagsChannel", "4", configPath), 16);
+            // Channel, power and cycle are read as hexadecimal, as they are saved, so the default
+            // power "F" is 15.
             tags_power = Convert.ToByte(SetAPI.GetINI("Settings", "tagsPower", "F", configPath), 16);
-            tags_cycle = Convert.ToByte(SetAPI.GetINI("Settings", "tagsCycle", "1", configPath));
+            tags_cycle = Convert.ToByte(SetAPI.GetINI("Settings", "tagsCycle", "1", configPath), 16);
             tags_tolerance = Convert.ToByte(SetAPI.GetINI("Settings", "tagsTolerance", "5", configPath));
             // The tolerance is multiplied by 3 seconds, so the default 5 gives 15000 ms.
             timer_scan.Interval = tags_tolerance * 3000;

@@ -225,7 +225,7 @@ namespace RTLS
             SetAPI.PutINI("Settings", "tagsChannel", tags_channel.ToString("X"), configPath);
             SetAPI.PutINI("Settings", "tagsPower", tags_power.ToString("X"), configPath);
             SetAPI.PutINI("Settings", "tagsCycle", tags_cycle.ToString("X"), configPath);
-            SetAPI.PutINI("Settings", "tagsTolerance", tags_cycle.ToString(), configPath);
+            SetAPI.PutINI("Settings", "tagsTolerance", tags_tolerance.ToString(), configPath);
 
             // Report Setting
             if (calendarList.RowCount > 0 && btn_stop.Enabled)

@@ -143,6 +143,7 @@ namespace RTLS
 			try
 			{
 				this.serialPort.Open();
+				SerialEvents.DataReceivedPump.Start(this.serialPort);
 				this.serialPort.Write(array, 0, array.Length);
 			}
 			catch (Exception ex)

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace RTLS.Tests
 {
-    public class DisplayTests
+    public class DisplayTests : AppTest
     {
         [Fact]
         public void DoubleClickOnTheTabStripRenamesTheFloorUnlessTheNameIsEmpty()
@@ -24,6 +24,7 @@ namespace RTLS.Tests
                 typed = "";
                 Harness.Call(form, "PageTable_DoubleClick", pages, EventArgs.Empty);
                 Assert.Equal("Lobby", pages.TabPages[0].Text);
+                Harness.Stop(form);
             }
         }
 
@@ -44,6 +45,7 @@ namespace RTLS.Tests
 
                 Harness.Pump(() => form.Text.Contains(DateTime.Now.ToString("yyyy/MM/dd")), 2000);
                 Assert.Contains(DateTime.Now.ToString("yyyy/MM/dd"), form.Text);
+                Harness.Stop(form);
             }
         }
 
@@ -56,6 +58,7 @@ namespace RTLS.Tests
                 // CRC-16/Modbus of 01 10 05 F0 00 02 04 40 91 81 00.
                 Harness.Call(form, "button1_Click", null, EventArgs.Empty);
                 Assert.Equal("C6E7", Harness.Messages[0]);
+                Harness.Stop(form);
             }
         }
     }

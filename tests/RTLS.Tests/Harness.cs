@@ -14,6 +14,15 @@ namespace RTLS.Tests
     /// Drives the analyzer as the program does (the form built as Program.Main builds it, its own
     /// handlers) and answers its modal dialogs, recording what they said.
     /// </summary>
+    /// <summary>Every test class: the windows a test started are closed after it.</summary>
+    public abstract class AppTest : IDisposable
+    {
+        public void Dispose()
+        {
+            Harness.StopAll();
+        }
+    }
+
     static class Harness
     {
         public static readonly string ExeDir = Path.GetDirectoryName(typeof(AnalyzerForm).Assembly.Location);
@@ -22,7 +31,7 @@ namespace RTLS.Tests
 
         /// <summary>Texts of the message boxes shown since the last Reset.</summary>
         public static readonly List<string> Messages = new List<string>();
-        /// <summary>How the next modal dialogs are answered; null answers message boxes with OK.</summary>
+        /// <summary>How the next modal dialogs but message boxes are answered; message boxes get OK.</summary>
         public static Func<Form, DialogResult> Answer;
 
         private static System.Windows.Forms.Timer answerer;
@@ -31,9 +40,7 @@ namespace RTLS.Tests
         public static void Reset(string wlsConfig, string configuration)
         {
             // The program trims its INI and log paths to relative ones, resolved from the root.
-            foreach (AnalyzerForm form in started)
-                Stop(form);
-            started.Clear();
+            StopAll();
             Environment.CurrentDirectory = "/";
             Directory.CreateDirectory(Path.Combine(ExeDir, "Log"));
             File.WriteAllText(WlsConfig, wlsConfig.Replace("\n", "\r\n"));
@@ -58,7 +65,7 @@ namespace RTLS.Tests
                 FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                 if (text != null)
                     Messages.Add((string)text.GetValue(form));
-                DialogResult result = Answer == null ? DialogResult.OK : Answer(form);
+                DialogResult result = Answer == null || text != null ? DialogResult.OK : Answer(form);
                 if (result != DialogResult.None)
                     form.DialogResult = result;
             }
@@ -73,11 +80,14 @@ namespace RTLS.Tests
         /// <summary>Answers a file dialog by typing the path into its file name box and pressing Open.</summary>
         public static DialogResult ChooseFile(Form dialog, string path)
         {
+            // The file name box is the dialog's last plain combo box, after the file type box.
+            Control name = null;
             foreach (Control control in dialog.Controls)
             {
-                if (control.GetType() == typeof(ComboBox) && control.Text == "")
-                    control.Text = path;
+                if (control.GetType() == typeof(ComboBox))
+                    name = control;
             }
+            name.Text = path;
             foreach (Control control in dialog.Controls)
             {
                 if (control is Button && control.Text == "Open")
@@ -103,14 +113,33 @@ namespace RTLS.Tests
             return form;
         }
 
-        /// <summary>Ends a run as closing the window does, and frees the Modbus TCP port.</summary>
+        /// <summary>
+        /// Ends a run as closing the window does, frees the Modbus TCP port, and (for a window a
+        /// failed test left disposed) clears the flags the program's threads loop on.
+        /// </summary>
         public static void Stop(AnalyzerForm form)
         {
             if (!form.IsDisposed)
                 form.Close();
+            Set(form, "analyzer_stop", true);
+            bool[] timers = Get<bool[]>(form, "TagTimerEnable");
+            for (int i = 0; timers != null && i < timers.Length; i++)
+                timers[i] = false;
+            foreach (COMPoll poll in Get<COMPoll[]>(form, "comPoll"))
+            {
+                if (poll != null)
+                    poll.polltask_flag = false;
+            }
             System.Net.Sockets.TcpListener listener = Get<System.Net.Sockets.TcpListener>(form, "slaveTcpListener");
             if (listener != null)
                 listener.Stop();
+        }
+
+        public static void StopAll()
+        {
+            foreach (AnalyzerForm form in started)
+                Stop(form);
+            started.Clear();
         }
 
         public static void Pump(Func<bool> done, int milliseconds)
@@ -135,7 +164,7 @@ namespace RTLS.Tests
 
         public static object Call(object target, string name, params object[] args)
         {
-            MethodInfo method = target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            MethodInfo method = target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
             return method.Invoke(target, args);
         }
 

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace RTLS.Tests
 {
-    public class MapTests
+    public class MapTests : AppTest
     {
         public const string NoReceivers = "[RouterSet]\nTotalRouters=0\n";
 
@@ -45,6 +45,7 @@ namespace RTLS.Tests
                 Harness.Answer = dialog => Harness.ChooseFile(dialog, notImage);
                 Harness.Call(form, "btn_OpenMap2_Click", null, EventArgs.Empty);
                 Assert.Null(Harness.Get<PictureBox>(form, "pictureBox2").Image);
+                Harness.Stop(form);
             }
         }
 
@@ -74,6 +75,7 @@ namespace RTLS.Tests
                 Assert.Same(Harness.Get<PictureBox>(form, "pictureBox1"), receivers[0].Parent);
                 Assert.Same(Harness.Get<PictureBox>(form, "pictureBox3"), receivers[1].Parent);
                 Assert.Equal(new Point(95, 55), receivers[1].Location);
+                Harness.Stop(form);
             }
         }
 
@@ -89,6 +91,7 @@ namespace RTLS.Tests
                 Assert.Equal(0, Harness.Get<short>(form, "totalReceiver"));
                 Assert.Null(receivers[0]);
                 Assert.Null(first.Image);
+                Harness.Stop(form);
             }
         }
 
@@ -124,6 +127,7 @@ namespace RTLS.Tests
                 Assert.Equal(2, Harness.Get<int>(first, "groupNum"));
                 Assert.Equal(-15, Harness.Get<int>(first, "rssiHold"));
                 Assert.Equal(1, Harness.Get<int[]>(form, "Group_posFun")[1]);
+                Harness.Stop(form);
             }
         }
     }

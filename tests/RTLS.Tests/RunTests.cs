@@ -8,7 +8,7 @@ using Xunit;
 
 namespace RTLS.Tests
 {
-    public class RunTests
+    public class RunTests : AppTest
     {
         public const string ThreeReceiversTwoTags =
             "[RouterSet]\nTotalRouters=3\nRNo1=150,150,0\nRNo2=450,150,0\nRNo3=300,400,0\n" +
@@ -37,6 +37,7 @@ namespace RTLS.Tests
                 calendar[1, row].Value = true;
                 Harness.Call(form, "calendarList_CellMouseUp", calendar, new DataGridViewCellMouseEventArgs(1, row, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
             }
+            Harness.Pump(() => false, 300);
             return form;
         }
 

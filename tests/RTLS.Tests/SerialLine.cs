@@ -16,14 +16,15 @@ namespace RTLS.Tests
         private readonly Process socat;
         private readonly StringBuilder log = new StringBuilder();
 
+        /// <param name="standIn">a stand-in of stubs/, or null to run args as the far end's program</param>
         public SerialLine(string port, string standIn, string args)
         {
             Port = port;
             string root = Harness.ExeDir;
             while (!File.Exists(Path.Combine(root, "RTLS.sln")))
                 root = Path.GetDirectoryName(root);
-            string exe = Path.Combine(root, "stubs", standIn, "bin", "Debug", "net48", standIn + ".exe");
-            ProcessStartInfo info = new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + port + " \"EXEC:\\\"mono " + exe + " " + args + "\\\"\"");
+            string program = standIn == null ? args : "mono " + Path.Combine(root, "stubs", standIn, "bin", "Debug", "net48", standIn + ".exe") + " " + args;
+            ProcessStartInfo info = new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + port + " \"EXEC:\\\"" + program + "\\\"\"");
             info.UseShellExecute = false;
             info.RedirectStandardError = true;
             info.EnvironmentVariables.Remove("LD_PRELOAD");

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace RTLS.Tests
 {
-    public class StartTests
+    public class StartTests : AppTest
     {
         public const string TwoFloors =
             "[RouterSet]\nTotalRouters=3\nRNo1=200,150,0\nRNo2=400,150,0\nRNo3=300,300,1\n" +
@@ -27,6 +27,7 @@ namespace RTLS.Tests
                 Assert.Equal("       Run", Harness.Get<Button>(form, "btn_run").Text);
                 Assert.Equal("Name", Harness.Get<DataGridView>(form, "TagsList").Columns[1].HeaderText);
                 Assert.Equal("host IP = 127.0.0.1", Harness.Get<Label>(form, "labServerName").Text);
+                Harness.Stop(form);
             }
         }
     }
