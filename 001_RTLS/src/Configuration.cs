@@ -145,7 +145,7 @@ namespace RTLS
             Label comLabel = new Label();
             comLabel.AutoSize = true;
             comLabel.Location = new Point(12, 15 + 9 * 28);
-            comLabel.Text = "COM ports to poll, with their receivers from .. to (0, 0: all)";
+            comLabel.Text = "COM ports; receivers from, to (0, 0: all)";
             base.Controls.Add(comLabel);
             for (int i = 0; i < 5; i++)
             {
