@@ -11,8 +11,6 @@ namespace Receivers
 {
     internal static class Program
     {
-        // A silence this long (ms) ends any partial frame, as the gap between RTU frames does.
-        private const int FrameGapMs = 50;
 
         // Received strength model: dBm = -40 - 50 * log10(max(d, 10) / 50), d in map pixels; the
         // exponent matches the analyzer's default 3-point n of 0.04 (a distance ratio of
@@ -24,8 +22,8 @@ namespace Receivers
         private const byte StatusAlarm = 0x11;
 
         private static readonly Random Jitter = new Random();
-        private static readonly List<byte> Pending = new List<byte>();
-        private static readonly List<byte> Dropped = new List<byte>();
+        private static readonly List<byte> Pending = StandInInput.Pending;
+        private static readonly List<byte> Dropped = StandInInput.Dropped;
         private static readonly HashSet<byte> SilentIds = new HashSet<byte>();
         private static readonly Dictionary<byte, string> LastHeard = new Dictionary<byte, string>();
 
@@ -45,32 +43,8 @@ namespace Receivers
 
             layoutPath = args[0];
             ReloadIfChanged();
-            Stream input = Console.OpenStandardInput();
             output = Console.OpenStandardOutput();
-            byte[] chunk = new byte[1024];
-            Stopwatch silence = Stopwatch.StartNew();
-            while (true)
-            {
-                int count = input.Read(chunk, 0, chunk.Length);
-                if (count <= 0)
-                {
-                    return 0;
-                }
-
-                if (Pending.Count > 0 && silence.ElapsedMilliseconds > FrameGapMs)
-                {
-                    Dropped.AddRange(Pending);
-                    Pending.Clear();
-                }
-
-                silence.Restart();
-                for (int i = 0; i < count; i++)
-                {
-                    Pending.Add(chunk[i]);
-                }
-
-                ProcessPending();
-            }
+            return StandInInput.Run(ProcessPending);
         }
 
         private static void Log(string format, params object[] args)

@@ -13,12 +13,10 @@ namespace WlgCfg
 {
     internal static class Program
     {
-        // A silence this long (ms) ends any partial frame.
-        private const int FrameGapMs = 50;
         private const int ReportIntervalMs = 300;
 
-        private static readonly List<byte> Pending = new List<byte>();
-        private static readonly List<byte> Dropped = new List<byte>();
+        private static readonly List<byte> Pending = StandInInput.Pending;
+        private static readonly List<byte> Dropped = StandInInput.Dropped;
         private static readonly List<KeyValuePair<ushort, byte>> Tags = new List<KeyValuePair<ushort, byte>>();
         private static readonly object OutputLock = new object();
         private static Stream output;
@@ -43,32 +41,8 @@ namespace WlgCfg
                 Tags.Add(new KeyValuePair<ushort, byte>((ushort)id, (byte)type));
             }
 
-            Stream input = Console.OpenStandardInput();
             output = Console.OpenStandardOutput();
-            byte[] chunk = new byte[256];
-            Stopwatch silence = Stopwatch.StartNew();
-            while (true)
-            {
-                int count = input.Read(chunk, 0, chunk.Length);
-                if (count <= 0)
-                {
-                    return 0;
-                }
-
-                if (Pending.Count > 0 && silence.ElapsedMilliseconds > FrameGapMs)
-                {
-                    Dropped.AddRange(Pending);
-                    Pending.Clear();
-                }
-
-                silence.Restart();
-                for (int i = 0; i < count; i++)
-                {
-                    Pending.Add(chunk[i]);
-                }
-
-                ProcessPending();
-            }
+            return StandInInput.Run(ProcessPending);
         }
 
         private static void ProcessPending()
