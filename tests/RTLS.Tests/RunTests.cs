@@ -73,6 +73,24 @@ namespace RTLS.Tests
         }
 
         [Fact]
+        public void ScanTimerHidesATagThatStopsReporting()
+        {
+            Harness.Reset(ThreeReceiversTwoTags, "[Settings]\nLanguage_i=1\ntagsTolerance=1\n");
+            string layout = LayoutFile(Layout);
+            using (new SerialLine("/dev/ttyUSB0", "Receivers", layout))
+            using (AnalyzerForm form = Run("/dev/ttyUSB0"))
+            {
+                PictureBox[] tags = Harness.Get<PictureBox[]>(form, "peoArray");
+                Harness.Pump(() => tags[0] != null && tags[0].Image != null, 20000);
+                File.WriteAllText(layout, Layout.Replace("T 1A05 220 200 0\n", ""));
+                Harness.Pump(() => tags[0].Image == null, 10000);
+                Assert.Null(tags[0].Image);
+                Assert.Equal(Size.Empty, Harness.Get<Label[]>(form, "peoLabel")[0].Size);
+                Harness.Stop(form);
+            }
+        }
+
+        [Fact]
         public void ReceiverThatDoesNotAnswerShowsLost()
         {
             Harness.Reset(ThreeReceiversTwoTags, StartTests.English);
