@@ -46,7 +46,6 @@ namespace RTLS
         /// This thread is not the UI thread, so form controls must not be changed from it directly.
         /// </summary>
         private System.Threading.Thread PollThread;
-        private bool PollThread_Go = false;
 
         private short _1MapReceiver = 0;
         private short _2MapReceiver = 0;
@@ -57,8 +56,6 @@ namespace RTLS
         /// </summary>
         private SerialPort serialPort = new SerialPort();
         private ModbusSerialMaster master;
-
-        private bool cleanbuf_flag = false;
 
         /// <summary>
         /// The outer arrays are sized by MaxTag, but every inner array starts as null. Each inner
