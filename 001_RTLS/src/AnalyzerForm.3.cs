@@ -297,7 +297,7 @@ namespace RTLS
 			alarmStatus = new bool[MaxTag];
 			peoLabel = new System.Windows.Forms.Label[MaxTag];
 			peoArray = new PictureBox[MaxTag];
-			TimeOutCount = new int[MaxTag];
+			TimeOutCount = new int[MaxRouter];
 			floorIdentify = new Int16[MaxTag];
 			nodeinfo = new NodeInfo[MaxTag];
 			buzzEnable = new bool[MaxTag];

@@ -102,6 +102,7 @@ namespace RTLS.Tests
                 Assert.Same(Harness.Get<Image[]>(form, "RImage")[1], receivers[1].Image);
                 Assert.Same(Harness.Get<Image[]>(form, "RImage_BK")[2], receivers[2].Image);
                 Assert.Contains("Read Router[3] Buffer Timeout", Log("DataRecord"));
+                Assert.Contains("R[3]TimeoutCout:1", Log("DataRecord"));
                 Harness.Stop(form);
             }
         }
