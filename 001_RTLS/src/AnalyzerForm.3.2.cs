@@ -32,9 +32,10 @@ namespace RTLS
                         }
                         else if (update_sn[tag_index - 1] != 0 && current_nodeinfo[tag_index - 1].sn[Receiver - 1] != 0 && update_sn[tag_index - 1] != current_nodeinfo[tag_index - 1].sn[Receiver - 1])
                         {
-                            // A jump from 255 to 1 counts as one step forward. Zero is skipped
-                            // because it means no report.
-                            if (update_sn[tag_index - 1] == 255 && current_nodeinfo[tag_index - 1].sn[Receiver - 1] == 1)
+                            // Numbers run 1 to 255 and then wrap to 1, zero meaning no report: a
+                            // lower number is a step forward across the wrap, 255 to 1 one step and
+                            // 254 to 1 two.
+                            if (current_nodeinfo[tag_index - 1].sn[Receiver - 1] < update_sn[tag_index - 1] && (current_nodeinfo[tag_index - 1].sn[Receiver - 1] + 255 - update_sn[tag_index - 1]) <= tags_tolerance)
                             {
                                 // same_sn holds the baseline that already started a calculation,
                                 // so later matches start no second thread.

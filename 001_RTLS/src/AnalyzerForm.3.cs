@@ -281,6 +281,9 @@ namespace RTLS
 					}
 				}
 				
+			// The tag count comes from the INI with a default of 0, and every per-tag array below
+			// is sized from it. With 0, the tag loops do nothing.
+			MaxTag = int.Parse(SetAPI.GetINI("TagSet", "TotalTags", "0", targetPath));
 			for(int i = 0; i < MaxTag; i++){
 				Maxfive_rssipos[i] = new UInt16[totalReceiver];
 			}
@@ -289,9 +292,6 @@ namespace RTLS
 				groupinfo[i] = new GroupInfo();
 			}
 			
-			// The tag count comes from the INI with a default of 0, and every per-tag array below
-			// is sized from it. With 0, the tag loops do nothing.
-			MaxTag = int.Parse(SetAPI.GetINI("TagSet", "TotalTags", "0", targetPath));
 			BuzzWaitThread = new System.Threading.Thread[MaxTag];
 			TagTimerThread = new System.Threading.Thread[MaxTag];
 			alarmStatus = new bool[MaxTag];
@@ -524,13 +524,13 @@ namespace RTLS
 		    			{	
 						// A value of 0 means the bound is unset, so the first receiver always
 						// seeds it.
-						if(Px[i]+50 <= minPx || minPx == 0)
+						if(Px[i] <= minPx || minPx == 0)
 			  		    		 minPx = (Int32)Px[i];
-			 			   if(Px[i]+50 >= MaxPx || MaxPx == 0)
+			 			   if(Px[i] >= MaxPx || MaxPx == 0)
 			  		    		 MaxPx = (Int32)Px[i];	
-			  			   if(Py[i]+50 <= minPy || minPy == 0)
+			  			   if(Py[i] <= minPy || minPy == 0)
 							     minPy = (Int32)Py[i];			  	    
-			  			   if(Py[i]+50 >= MaxPy || MaxPy == 0)
+			  			   if(Py[i] >= MaxPy || MaxPy == 0)
 							     MaxPy = (Int32)Py[i];			  	    
 			   					 
 			  	}

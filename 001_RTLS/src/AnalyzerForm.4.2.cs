@@ -358,8 +358,10 @@ namespace RTLS
                             // second-strongest readings.
                             int index = Maxfive_rssipos[t - 1][0] - 1;
                             int indexb = Maxfive_rssipos[t - 1][1] - 1;
-                            double aa = nodeinfo[t - 1].rssi[0] - 256/leveld;
-                            double bb = nodeinfo[t - 1].rssi[0] - 256 / leveld;
+                            // aa and bb are the strongest and second-strongest readings (ranks 0
+                            // and 1 after the sort above), as negative levels scaled by leveld.
+                            double aa = (nodeinfo[t - 1].rssi[0] - 256) / leveld;
+                            double bb = (nodeinfo[t - 1].rssi[1] - 256) / leveld;
 
                             // factorA is bb^powvalue / (aa^powvalue + bb^powvalue) rounded to one
                             // decimal, and factorB is its complement, so the two sum to about 1.
@@ -589,8 +591,10 @@ namespace RTLS
                                     // never 0.
                                     num13 /= num4;
                                     num15 /= num4;
-                                    num14 /= num4;
-                                    num16 /= num4;
+                                    // The lower group holds the other 6 - num4 candidates, none
+                                    // when every X equals the mean.
+                                    num14 /= Math.Max(6 - num4, 1);
+                                    num16 /= Math.Max(6 - num4, 1);
 
                                     string flag_thr = "=";
                                     for (uint i = 0; i < 6; i++)
@@ -709,7 +713,7 @@ namespace RTLS
                             {
                                 // The icon only steps toward the target under three conditions.
                                 // Its current location must be nonzero on both axes and differ
-                                // from num11/num12 on both axes. The jump to (num11 - 13, num12 -
+                                // from num11/num12 on either axis. The jump to (num11 - 13, num12 -
                                 // 13) must also exceed move_bound. In that case the icon moves
                                 // just move_bound pixels along the line to the target. Example:
                                 // icon at (100, 100), target (400, 500), move_bound 50. The offset
@@ -717,7 +721,7 @@ namespace RTLS
                                 // 140). The distance is then above move_bound, so it is never zero
                                 // in the division.
                                 if ((peoArray[t - 1].Location.X != 0 && peoArray[t - 1].Location.Y != 0)
-                                    && (peoArray[t - 1].Location.X != num11 && peoArray[t - 1].Location.Y != num12)
+                                    && (peoArray[t - 1].Location.X != num11 || peoArray[t - 1].Location.Y != num12)
                                     && (move_bound < Math.Sqrt(Math.Pow((double)(num11 - 13 - peoArray[t - 1].Location.X), 2) + Math.Pow((double)(num12 - 13 - peoArray[t - 1].Location.Y), 2)))
                                    )
                                 {
@@ -814,8 +818,9 @@ namespace RTLS
                         // num18 counts triples that are not discarded. Here it is only logged, and
                         // it is reset before the filtering below.
                         num18 = 4;
-                        // num20 is still 0 when the filtering below runs, so the reference index
-                        // reduces to 4 / 2.
+                        // num20 counts the discarded triples, whose results the X ordering puts
+                        // first, so the reference index below is the middle of the others: 4 / 2
+                        // when none is discarded.
                         num20 = 0;
 
                         for (uint j = 0; j < 4; j++)
@@ -920,8 +925,10 @@ namespace RTLS
                                     }
                                     num13 /= num4;
                                     num15 /= num4;
-                                    num14 /= num4;
-                                    num16 /= num4;
+                                    // The lower group holds the other 6 - num4 candidates, none
+                                    // when every X equals the mean.
+                                    num14 /= Math.Max(6 - num4, 1);
+                                    num16 /= Math.Max(6 - num4, 1);
 
                                     string flag_thr = "=";
                                     for (uint i = 0; i < 6; i++)
@@ -936,18 +943,18 @@ namespace RTLS
                                         }
                                     }
 
-                                    // Discards triple j. The continue also skips the X ordering
-                                    // step at the end of this iteration.
+                                    // Discards triple j: its result becomes the -999999 mark,
+                                    // which the X ordering step at the end of this iteration moves
+                                    // to the front, where num20 keeps the windows past it.
                                     if (flag_thr == "=")
                                     {
                                         num18--;
-                                        if (!Debug)
+                                        if (Debug)
                                         {
-                                            continue;
+                                            this._Record.WriteLog("-----------fault[" + j + "]:Discrete-------------------\r\n");
                                         }
-
-                                        this._Record.WriteLog("-----------fault[" + j + "]:Discrete-------------------\r\n");
-                                        continue;
+                                        num20++;
+                                        num13 = num14 = -999999;
                                     }
 
                                     num9 = (Px[Maxfive_rssipos[t - 1][alg_table5[j][0] + fieldStartIndex - 1] - 1]
@@ -1019,6 +1026,11 @@ namespace RTLS
                         {
                             this._Record.WriteLog("------invalidCount:" + num20 + "\r\n");
                         }
+                        // With every triple discarded the method returns without drawing.
+                        if (num20 == 4)
+                        {
+                            return;
+                        }
                         num18 = 0;
                         for (uint j = 0; j < 4; j++)
                         {
@@ -1030,9 +1042,8 @@ namespace RTLS
                             // reference slot (num20 + (4 - num20) / 2) * 6. With num20 at 0 that
                             // is slot 12, the third point in X order, and with Fetch_select 1 the
                             // window is ±100. Kept points are packed into slots 0, 6, 12 and
-                            // onward, and a write never lands past the slot being read. At j = 2
-                            // the reference is compared with itself, so at least one point
-                            // survives.
+                            // onward, and a write never lands past the slot being read. The
+                            // reference is compared with itself, so at least one point survives.
                             if (PxPoint[t - 1][j * 6] >= PxPoint[t - 1][(num20 + (uint)((4 - num20) / 2)) * 6]- (form_config.Fetch_select+1)*50
                                 && PxPoint[t - 1][j * 6] <= PxPoint[t - 1][(num20 + (uint)((4 - num20) / 2)) * 6] + (form_config.Fetch_select + 1) * 50)
                             {
@@ -1150,7 +1161,7 @@ namespace RTLS
                         if (move_bound != 0)
                         {
                             if ((peoArray[t - 1].Location.X != 0 && peoArray[t - 1].Location.Y != 0)
-                                && (peoArray[t - 1].Location.X != num11 && peoArray[t - 1].Location.Y != num12)
+                                && (peoArray[t - 1].Location.X != num11 || peoArray[t - 1].Location.Y != num12)
                                 && (move_bound < Math.Sqrt(Math.Pow((double)(num11 - 13 - peoArray[t - 1].Location.X), 2) + Math.Pow((double)(num12 - 13 - peoArray[t - 1].Location.Y), 2)))
                                )
                             {
@@ -1327,8 +1338,10 @@ namespace RTLS
                                     }
                                     num13 /= num4;
                                     num15 /= num4;
-                                    num14 /= num4;
-                                    num16 /= num4;
+                                    // The lower group holds the other 6 - num4 candidates, none
+                                    // when every X equals the mean.
+                                    num14 /= Math.Max(6 - num4, 1);
+                                    num16 /= Math.Max(6 - num4, 1);
 
                                     string flag_thr = "=";
                                     // Stops at the first match. Only whether flag_thr stays "="
@@ -1347,6 +1360,8 @@ namespace RTLS
                                         }
                                     }
 
+                                    // As in the four-router method, a discarded triple's result
+                                    // becomes the -999999 mark, counted in num20.
                                     if (flag_thr == "=")
                                     {
                                         num18--;
@@ -1355,18 +1370,19 @@ namespace RTLS
                                         {
                                             this._Record.WriteLog("-----------fault[" + j + "]:Discrete-------------------\r\n");
                                         }
-                                        continue;
+                                        num20++;
+                                        num13 = num14 = -999999;
                                     }
-                                    // Indexes Px and Py by the table entry directly rather than
-                                    // through Maxfive_rssipos. The 150 adds 50 per receiver before
+                                    // The triple's ranked receivers, looked up through
+                                    // Maxfive_rssipos. The 150 adds 50 per receiver before
                                     // dividing by 3.
-                                    num9 = (Px[(alg_table5[j][0] + fieldStartIndex - 1)]
-                                        + Px[(alg_table5[j][1] + fieldStartIndex - 1)]
-                                        + Px[(alg_table5[j][2] + fieldStartIndex - 1)] + 150) / 3;
+                                    num9 = (Px[Maxfive_rssipos[t - 1][alg_table5[j][0] + fieldStartIndex - 1] - 1]
+                                        + Px[Maxfive_rssipos[t - 1][alg_table5[j][1] + fieldStartIndex - 1] - 1]
+                                        + Px[Maxfive_rssipos[t - 1][alg_table5[j][2] + fieldStartIndex - 1] - 1] + 150) / 3;
 
-                                    num10 = (Py[(alg_table5[j][0] + fieldStartIndex - 1)]
-                                        + Py[(alg_table5[j][1] + fieldStartIndex - 1)]
-                                        + Py[(alg_table5[j][2] + fieldStartIndex - 1)] + 150) / 3;
+                                    num10 = (Py[Maxfive_rssipos[t - 1][alg_table5[j][0] + fieldStartIndex - 1] - 1]
+                                        + Py[Maxfive_rssipos[t - 1][alg_table5[j][1] + fieldStartIndex - 1] - 1]
+                                        + Py[Maxfive_rssipos[t - 1][alg_table5[j][2] + fieldStartIndex - 1] - 1] + 150) / 3;
 
 
                                     if (Debug)
@@ -1416,10 +1432,14 @@ namespace RTLS
                                 this._Record.WriteLog("------interval sample points:" + num18 + "\r\n");
                             }
                         }
+                        if (num20 == 10)
+                        {
+                            return;
+                        }
                         num18 = 0;
                         // With ten triples and num20 at 0, the reference is slot (10 / 2) * 6 =
-                        // 30, the sixth point in X order. It matches itself at j = 5, so num18
-                        // ends at least 1.
+                        // 30, the sixth point in X order. It matches itself, so num18 ends at
+                        // least 1.
                         for (uint j = 0; j < 10; j++)
                         {
                             if (PxPoint[t - 1][j * 6] >= PxPoint[t - 1][(num20 + (uint)((10 - num20) / 2)) * 6] - (form_config.Fetch_select + 1) * 50
@@ -1544,7 +1564,7 @@ namespace RTLS
                         if (move_bound != 0)
                         {
                             if ((peoArray[t - 1].Location.X != 0 && peoArray[t - 1].Location.Y != 0)
-                                && (peoArray[t - 1].Location.X != num11 && peoArray[t - 1].Location.Y != num12)
+                                && (peoArray[t - 1].Location.X != num11 || peoArray[t - 1].Location.Y != num12)
                                 && (move_bound < Math.Sqrt(Math.Pow((double)(num11 - 13 - peoArray[t - 1].Location.X), 2) + Math.Pow((double)(num12 - 13 - peoArray[t - 1].Location.Y), 2)))
                                )
                             {

@@ -77,6 +77,7 @@ namespace RTLS
             // Word 0 must equal the number of words after it; a frame of 18 words needs word 0 =
             // 17. Any other length is dumped in hex to the exception log and dropped before
             // anything is stored.
+            temp = "";
             if (message.Length != message[0] + 1)
             {
                 for (i = 0; i < message.Length; i++)
@@ -224,10 +225,10 @@ namespace RTLS
                         && update_sn[Mconvert_tid - 1] != 0)      //update Mconvert_tid's rssi value
                     {
 
-                        // The incoming sequence number must be one past the stored one modulo 255,
-                        // or 1 after a stored 255. A stored 0x10 followed by 0x11 triggers; a
-                        // repeat of 0x10 or a jump to 0x13 does not.
-                        if(((nodeinfo[Mconvert_tid - 1].sn[R_id - 1]+1)%255 == message[i * 6 + 5 + 6])
+                        // The incoming sequence number must be the one after the stored one, which
+                        // runs 1 to 255 and then 1 again. A stored 0x10 followed by 0x11
+                        // triggers; a repeat of 0x10 or a jump to 0x13 does not.
+                        if(((nodeinfo[Mconvert_tid - 1].sn[R_id - 1] % 255) + 1 == message[i * 6 + 5 + 6])
                          ||(((int)nodeinfo[Mconvert_tid - 1].sn[R_id - 1] == 255) && (message[i * 6 + 5 + 6]==1)))
                         {
                             _Record.WriteLog(String.Format("--------update_sn:{0:X}, nodeinfo_sn:{1:X}, t{2}_R[{3}]_latest_sn:{4:X}\r\n", update_sn[Mconvert_tid-1], nodeinfo[Mconvert_tid - 1].sn[R_id - 1], Mconvert_tid, R_id, message[i * 6 + 5 + 6]));
@@ -610,8 +611,8 @@ namespace RTLS
                                     if ((move_bound != 0)
                                         && (peoArray[latestid - 1].Location.X != 0)
                                         && (peoArray[latestid - 1].Location.Y != 0)
-                                        && (peoArray[latestid - 1].Location.X != (x_var - 13))
-                                        && (peoArray[latestid - 1].Location.Y != (y_var - 13))
+                                        && ((peoArray[latestid - 1].Location.X != (x_var - 13))
+                                        || (peoArray[latestid - 1].Location.Y != (y_var - 13)))
                                         && (move_bound < (Math.Sqrt(Math.Pow((x_var - 13) - peoArray[latestid - 1].Location.X, 2) + Math.Pow((y_var - 13) - (peoArray[latestid - 1].Location.Y), 2)))))
                                     {
                                         // From (100, 100) toward a target box position of (130,
@@ -784,29 +785,29 @@ namespace RTLS
                                             }
                                             out_rssi = (int)(out_rssi / points);
                                             x_var2 = (int)(x_var2 / points);
-                                            in_rssi = (int)(in_rssi / points);
-                                            y_var2 = (int)(y_var2 / points);
+                                            // The lower side holds the other 6 - points
+                                            // candidates, none when every X equals the mean.
+                                            in_rssi = (int)(in_rssi / Math.Max(6 - points, 1));
+                                            y_var2 = (int)(y_var2 / Math.Max(6 - points, 1));
                                             isEQ = false;
-                                            // The first test passes when some candidate lies
-                                            // within 5 of the upper X average, as 200 does for 202
-                                            // above. If no test passes for any candidate, the set
-                                            // is taken as scattered.
+                                            // A test passes when some candidate lies within 5 of
+                                            // the upper or the lower X average, as 200 does for
+                                            // 202 above. If no test passes for any candidate, the
+                                            // set is taken as scattered.
                                             for (index = 0; index < 6; index++)
                                             {
                                                 if ((out_rssi <= PxPoint[latestid - 1][index] + 5) && (out_rssi >= PxPoint[latestid - 1][index] - 5))
                                                     isEQ = true;
-                                                else if ((in_rssi == (PxPoint[latestid - 1][index] + 5)) && (in_rssi >= (PxPoint[latestid - 1][index] - 5)))
+                                                else if ((in_rssi <= (PxPoint[latestid - 1][index] + 5)) && (in_rssi >= (PxPoint[latestid - 1][index] - 5)))
                                                     isEQ = true;
                                             }
                                             if (isEQ == false)
                                             {
                                                 if (Debug)
                                                     _Record.WriteLog("-----------fault[-]:Discrete-------------------\r\n");
-                                                // This break leaves the loop over records. This
-                                                // record's new sample is not stored, the round is
-                                                // not written back to the receiver slots, and later
-                                                // records in this frame are not read.
-                                                break;
+                                                // The round gets no position: it is closed, and
+                                                // this record is still stored.
+                                                goto close_round;
                                             }
 
                                             // The reference point is the plain mean of the three
@@ -845,10 +846,10 @@ namespace RTLS
 
                                     _Record.WriteLog("------case 3_points:(" + x_var + ", " + y_var + ")\r\n");
 
-                                    // A sentinel left in slot 0 ends the loop over records here,
-                                    // with the same effect as the scatter break above.
+                                    // A sentinel left in slot 0 closes the round with no
+                                    // position, as a scattered set does above.
                                     if (x_var == -999999)
-                                        break;
+                                        goto close_round;
 
                                     // The point is clamped to the map bounds before it is
                                     // published, so the registers only get values within
@@ -892,8 +893,8 @@ namespace RTLS
                                     if ((move_bound != 0)
                                         && (peoArray[latestid - 1].Location.X != 0)
                                         && (peoArray[latestid - 1].Location.Y != 0)
-                                        && (peoArray[latestid - 1].Location.X != x_var)
-                                        && (peoArray[latestid - 1].Location.Y != y_var)
+                                        && ((peoArray[latestid - 1].Location.X != x_var)
+                                        || (peoArray[latestid - 1].Location.Y != y_var))
                                         && (move_bound < (Math.Sqrt(Math.Pow((x_var - 13) - peoArray[latestid - 1].Location.X, 2) + Math.Pow((y_var - 13) - (peoArray[latestid - 1].Location.Y), 2)))))
                                     {
                                         x_var2 =
@@ -1049,14 +1050,15 @@ namespace RTLS
                                             }
                                             out_rssi = (int)(out_rssi / j);
                                             x_var2 = (int)(x_var2 / j);
-                                            in_rssi = (int)(in_rssi / j);
-                                            y_var2 = (int)(y_var2 / j);
+                                            // The lower side holds the other 6 - j candidates.
+                                            in_rssi = (int)(in_rssi / Math.Max(6 - j, 1));
+                                            y_var2 = (int)(y_var2 / Math.Max(6 - j, 1));
                                             isEQ = false;
                                             for (x_var = 0; x_var < 6; x_var++)
                                             {
                                                 if ((out_rssi <= PxPoint[latestid - 1][index * 6 + x_var] + 5) && (out_rssi >= PxPoint[latestid - 1][index * 6 + x_var] - 5))
                                                     isEQ = true;
-                                                else if ((in_rssi == (PxPoint[latestid - 1][index * 6 + x_var] + 5)) && (in_rssi >= (PxPoint[latestid - 1][index * 6 + x_var] - 5)))
+                                                else if ((in_rssi <= (PxPoint[latestid - 1][index * 6 + x_var] + 5)) && (in_rssi >= (PxPoint[latestid - 1][index * 6 + x_var] - 5)))
                                                     isEQ = true;
                                             }
                                             if (isEQ == false)
@@ -1064,7 +1066,12 @@ namespace RTLS
                                                 points--;
                                                 if (Debug)
                                                     _Record.WriteLog("-----------fault[" + index + "]:Discrete-------------------\r\n");
-                                                continue;  //no break because we'll select 3 group in only 4 of 5, 4 of 7 or 4 of 9. 
+                                                // No break: the other triples still place the tag.
+                                                // This triple's result becomes the -999999 mark,
+                                                // which the sort below moves to the front, where
+                                                // invalidCount keeps the windows past it.
+                                                invalidCount++;
+                                                out_rssi = in_rssi = -999999;
                                             }
 
                                             x_var = (int)((Px[Maxfive_rssipos[latestid - 1][alg_table5[index][0] + fieldStartIndex - 1] - 1] + Px[Maxfive_rssipos[latestid - 1][alg_table5[index][1] + fieldStartIndex - 1] - 1] + Px[Maxfive_rssipos[latestid - 1][alg_table5[index][2] + fieldStartIndex - 1] - 1]) / 3);
@@ -1122,10 +1129,14 @@ namespace RTLS
 
                                 if (Debug)
                                     _Record.WriteLog("------invalidCount:" + invalidCount + "\r\n");
-                                // This is a median window on X. invalidCount is 0 in this case, so
-                                // the centre is sorted result 2 of 0..3. Results more than
-                                // (Fetch_select + 1) * 50 away in X are discarded; Fetch_select 1
-                                // gives ±100. Survivors are packed to the front.
+                                // With every triple scattered the round gets no position.
+                                if (invalidCount == 4)
+                                    goto close_round;
+                                // This is a median window on X. Its centre is the middle of the
+                                // results after the invalidCount scattered ones, sorted result 2
+                                // of 0..3 when none is. Results more than (Fetch_select + 1) * 50
+                                // away in X are discarded; Fetch_select 1 gives ±100. Survivors
+                                // are packed to the front.
                                 points = 0;
                                 for (index = 0; index < 4; index++)
                                 {
@@ -1199,7 +1210,7 @@ namespace RTLS
                                 _Record.WriteLog("------case 4_points:(" + x_var.ToString() + ", " + y_var.ToString() + ")\r\n");
 
                                 if (x_var == -999999)
-                                    break;
+                                    goto close_round;
 
                                 if (x_var < minPx) x_var = minPx;
                                 if (x_var > MaxPx) x_var = MaxPx;
@@ -1241,8 +1252,8 @@ namespace RTLS
                                 if ((move_bound != 0)
                                     && (peoArray[latestid - 1].Location.X != 0)
                                     && (peoArray[latestid - 1].Location.Y != 0)
-                                    && (peoArray[latestid - 1].Location.X != x_var)
-                                    && (peoArray[latestid - 1].Location.Y != y_var)
+                                    && ((peoArray[latestid - 1].Location.X != x_var)
+                                    || (peoArray[latestid - 1].Location.Y != y_var))
                                     && (move_bound < (Math.Sqrt(Math.Pow((x_var - 13) - peoArray[latestid - 1].Location.X, 2) + Math.Pow((y_var - 13) - (peoArray[latestid - 1].Location.Y), 2)))))
                                 {
                                     x_var2 = 
@@ -1379,14 +1390,15 @@ namespace RTLS
                                             }
                                             out_rssi = (int)(out_rssi / j);
                                             x_var2 = (int)(x_var2 / j);
-                                            in_rssi = (int)(in_rssi / j);
-                                            y_var2 = (int)(y_var2 / j);
+                                            // The lower side holds the other 6 - j candidates.
+                                            in_rssi = (int)(in_rssi / Math.Max(6 - j, 1));
+                                            y_var2 = (int)(y_var2 / Math.Max(6 - j, 1));
                                             isEQ = false;
                                             for (x_var = 0; x_var < 6; x_var++)
                                             {
                                                 if ((out_rssi <= PxPoint[latestid - 1][index * 6 + x_var] + 5) && (out_rssi >= PxPoint[latestid - 1][index * 6 + x_var] - 5))
                                                     isEQ = true;
-                                                else if ((in_rssi == (PxPoint[latestid - 1][index * 6 + x_var] + 5)) && (in_rssi >= (PxPoint[latestid - 1][index * 6 + x_var] - 5)))
+                                                else if ((in_rssi <= (PxPoint[latestid - 1][index * 6 + x_var] + 5)) && (in_rssi >= (PxPoint[latestid - 1][index * 6 + x_var] - 5)))
                                                     isEQ = true;
                                             }
                                             if (isEQ == false)
@@ -1394,17 +1406,24 @@ namespace RTLS
                                                 points--;
                                                 if (Debug)
                                                     _Record.WriteLog("-----------fault[" + index + "]:Discrete-------------------\r\n");
-                                                continue;  //no break because we'll select 3 group in only 4 of 5, 4 of 7 or 4 of 9. 
+                                                // No break: the other triples still place the tag.
+                                                // This triple's result becomes the -999999 mark,
+                                                // which the sort below moves to the front, where
+                                                // invalidCount keeps the windows past it.
+                                                invalidCount++;
+                                                out_rssi = in_rssi = -999999;
                                             }
 
                                            
                                             
-                                            // The reference adds 150, i.e. +50 for each of the
-                                            // three positions, so it carries the same offset as
-                                            // published coordinates. Px values of 100, 110 and 120
-                                            // give (330 + 150) / 3 = 160.
-                                            x_var = (Px[alg_table5[index][0] + fieldStartIndex - 1] + Px[alg_table5[index][1] + fieldStartIndex - 1] + Px[alg_table5[index][2] + fieldStartIndex - 1] + 150) / 3;
-                                            y_var = (Py[alg_table5[index][0] + fieldStartIndex - 1] + Py[alg_table5[index][1] + fieldStartIndex - 1] + Py[alg_table5[index][2] + fieldStartIndex - 1] + 150) / 3;
+                                            // The reference is the mean of the triple's three
+                                            // ranked receivers, looked up through Maxfive_rssipos,
+                                            // plus 150, i.e. +50 for each of the three positions,
+                                            // so it carries the same offset as published
+                                            // coordinates. Px values of 100, 110 and 120 give (330
+                                            // + 150) / 3 = 160.
+                                            x_var = (Px[Maxfive_rssipos[latestid - 1][alg_table5[index][0] + fieldStartIndex - 1] - 1] + Px[Maxfive_rssipos[latestid - 1][alg_table5[index][1] + fieldStartIndex - 1] - 1] + Px[Maxfive_rssipos[latestid - 1][alg_table5[index][2] + fieldStartIndex - 1] - 1] + 150) / 3;
+                                            y_var = (Py[Maxfive_rssipos[latestid - 1][alg_table5[index][0] + fieldStartIndex - 1] - 1] + Py[Maxfive_rssipos[latestid - 1][alg_table5[index][1] + fieldStartIndex - 1] - 1] + Py[Maxfive_rssipos[latestid - 1][alg_table5[index][2] + fieldStartIndex - 1] - 1] + 150) / 3;
                                             
                                             if (Debug)
                                             {
@@ -1446,11 +1465,13 @@ namespace RTLS
                                     if (Debug)
                                         _Record.WriteLog("------interval sample points:" + points + "\r\n");
                                 }
+                                if (invalidCount == 10)
+                                    goto close_round;
                                 points = 0;
                                 for (index = 0; index < 10; index++)
                                 {
-                                    // invalidCount is 0 here too, so the X window centres on
-                                    // sorted result 5 of 0..9.
+                                    // The X window centres on the middle of the results after
+                                    // the scattered ones, sorted result 5 of 0..9 when none is.
                                     if ((PxPoint[latestid - 1][index * 6] >= (PxPoint[latestid - 1][(invalidCount + (uint)((10 - invalidCount) / 2)) * 6] - (form_config.Fetch_select + 1) * 50))
                                         && (PxPoint[latestid - 1][index * 6] <= (PxPoint[latestid - 1][(invalidCount + (uint)((10 - invalidCount) / 2)) * 6] + (form_config.Fetch_select + 1) * 50)))
                                     {
@@ -1517,7 +1538,7 @@ namespace RTLS
 
                                 // This is the same sentinel exit as in the other methods.
                                 if (x_var <= -999999)
-                                    break;
+                                    goto close_round;
 
                                 if (x_var < minPx) x_var = minPx;
                                 if (x_var > MaxPx) x_var = MaxPx;
@@ -1559,8 +1580,8 @@ namespace RTLS
                                 if ((move_bound != 0)
                                     && (peoArray[latestid - 1].Location.X != 0)
                                     && (peoArray[latestid - 1].Location.Y != 0)
-                                    && (peoArray[latestid - 1].Location.X != x_var)
-                                    && (peoArray[latestid - 1].Location.Y != y_var)
+                                    && ((peoArray[latestid - 1].Location.X != x_var)
+                                    || (peoArray[latestid - 1].Location.Y != y_var))
                                     && (move_bound < (Math.Sqrt(Math.Pow((x_var - 13) - peoArray[latestid - 1].Location.X, 2) + Math.Pow((y_var - 13) - (peoArray[latestid - 1].Location.Y), 2)))))
                                 {
                                     x_var2 = 
@@ -1603,6 +1624,7 @@ namespace RTLS
                                     peoArray[focusIndex - 1].BringToFront();
                             }
                             /*------------------------------------------------------------*/
+                            close_round:
                             for (labelset = 1; labelset <= (totalReceiver + totalBeacon); labelset++)
                             {
                                 // Every receiver and beacon slot is set to the positioned round,
@@ -1628,7 +1650,7 @@ namespace RTLS
                         // A record is stored only when its round differs from the one stored for
                         // this receiver, so a repeated report of the same round changes nothing
                         // below.
-                        for (k = 1; k < pastInfo; k++)
+                        for (k = pastInfo - 1; k > 0; k--)
                         {
                             if (past_nodeinfo[k][Mconvert_tid - 1].sn[R_id - 1] != past_nodeinfo[k - 1][Mconvert_tid - 1].sn[R_id - 1])
                             {

@@ -84,7 +84,7 @@ namespace RTLS
                 // Substituting y = alpha·x + beta into the circle around the second centre gives
                 // a·x² + b·x + c = 0.
                 Fi_a = 1 + Fi_alpha * Fi_alpha;
-                Fi_b = (2 * ((Fi_alpha * Fi_beta) - (Fi_alpha * ((Py[Maxfive_rssipos[TID - 1][R2 + fieldStartIndex - 1] - 1] + 50)) - (Px[Maxfive_rssipos[TID - 1][R2 + fieldStartIndex - 1] - 1] + 50))));
+                Fi_b = (2 * ((Fi_alpha * Fi_beta) - (Fi_alpha * ((Py[Maxfive_rssipos[TID - 1][R2 + fieldStartIndex - 1] - 1] + 50))) - (Px[Maxfive_rssipos[TID - 1][R2 + fieldStartIndex - 1] - 1] + 50)));
                 Fi_pwr_c = ((Px[Maxfive_rssipos[TID - 1][R2 + fieldStartIndex - 1] - 1] + 50)
                  * (Px[Maxfive_rssipos[TID - 1][R2 + fieldStartIndex - 1] - 1] + 50)
                 + (Py[Maxfive_rssipos[TID - 1][R2 + fieldStartIndex - 1] - 1] + 50)

@@ -106,6 +106,9 @@ namespace RTLS.Tests
         /// <summary>The analyzer's main window, built and loaded as Program.Main does.</summary>
         public static AnalyzerForm Start()
         {
+            // The tag count a new process starts with, which the field arrays are sized by; a
+            // Run in an earlier test changed it.
+            typeof(AnalyzerForm).GetField("MaxTag", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 1000);
             AnalyzerForm form = new AnalyzerForm();
             started.Add(form);
             form.Show();
@@ -133,6 +136,10 @@ namespace RTLS.Tests
             System.Net.Sockets.TcpListener listener = Get<System.Net.Sockets.TcpListener>(form, "slaveTcpListener");
             if (listener != null)
                 listener.Stop();
+            // A Run after Stop keeps the slave serving on its first listener and replaces the field.
+            object slave = Get<object>(form, "slave");
+            if (slave != null)
+                Get<System.Net.Sockets.TcpListener>(slave, "listener").Stop();
         }
 
         public static void StopAll()

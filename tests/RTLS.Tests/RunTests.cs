@@ -23,13 +23,22 @@ namespace RTLS.Tests
             return path;
         }
 
-        /// <summary>Run with the receivers' line checked in the configuration, then every tag enabled on the timing page.</summary>
+        /// <summary>
+        /// Run with the receivers' line checked in the configuration (no line when port is null),
+        /// then every tag enabled on the timing page.
+        /// </summary>
         public static AnalyzerForm Run(string port)
         {
             AnalyzerForm form = Harness.Start();
             Configuration config = Harness.Get<Configuration>(form, "form_config");
-            config.list_com[0].chked = true;
+            config.list_com[0].chked = port != null;
             config.list_com[0].portName = port;
+            RunAgain(form);
+            return form;
+        }
+
+        public static void RunAgain(AnalyzerForm form)
+        {
             Harness.Call(form, "btn_Run_Click", null, EventArgs.Empty);
             DataGridView calendar = Harness.Get<DataGridView>(form, "calendarList");
             for (int row = 0; row < calendar.RowCount; row++)
@@ -38,7 +47,21 @@ namespace RTLS.Tests
                 Harness.Call(form, "calendarList_CellMouseUp", calendar, new DataGridViewCellMouseEventArgs(1, row, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
             }
             Harness.Pump(() => false, 300);
-            return form;
+        }
+
+        /// <summary>A receiver's polled frame carrying one tag report, handled as the poll thread hands it on.</summary>
+        public static void Report(AnalyzerForm form, int receiver, int tid, int rssi, int sn)
+        {
+            Harness.Call(form, "DoAOUpdate", new object[] { new ushort[] { 11, 1, 0, (ushort)receiver, 0, 0, (ushort)rssi, (ushort)(tid >> 8), (ushort)(tid & 0xFF), 0x5A, 0, (ushort)sn } });
+            Harness.Pump(() => false, 200);
+        }
+
+        /// <summary>The tag's published X, Y once a position is worked out for it.</summary>
+        public static ushort[] Position(AnalyzerForm form, int tag)
+        {
+            ModbusSlave slave = Harness.Get<ModbusSlave>(form, "slave");
+            Harness.Pump(() => slave.DataStore.InputRegisters[0x4ba + (tag - 1) * 6 + 2] != 0, 3000);
+            return new[] { slave.DataStore.InputRegisters[0x4ba + (tag - 1) * 6 + 2], slave.DataStore.InputRegisters[0x4ba + (tag - 1) * 6 + 3] };
         }
 
         public static string Log(string name)
@@ -169,6 +192,79 @@ namespace RTLS.Tests
                 Assert.Equal(4, slave.DataStore.HoldingRegisters[1]);
                 Assert.Contains(Handlers(slave, "ModbusSlaveRequestReceived"), m => m == "Modbus_Request_Event");
                 Assert.Contains(Handlers(slave.DataStore, "DataStoreWrittenTo"), m => m == "Modbus_DataStoreWriteTo");
+                Harness.Stop(form);
+            }
+        }
+
+        [Fact]
+        public void ASequenceNumberWrappingPast255StillPositionsTheTag()
+        {
+            Harness.Reset(ThreeReceiversTwoTags, StartTests.English);
+            using (AnalyzerForm form = Run(null))
+            {
+                // Receiver 1 missed report 255: 254 is followed by 1.
+                Report(form, 1, 0x1A05, 216, 254);
+                Report(form, 1, 0x1A05, 216, 1);
+                Assert.Equal(new ushort[] { 150, 150 }, Position(form, 1));
+                Harness.Stop(form);
+            }
+        }
+
+        [Fact]
+        public void TwoReceiverMethodWeighsTheStrongerReceiver()
+        {
+            Harness.Reset("[RouterSet]\nTotalRouters=2\nRNo1=150,150,0\nRNo2=450,150,0\n[RouterGroup]\nRNo1=1\nRNo2=1\n[Groupfun]\nGNo1=1\n" +
+                "[TagSet]\nTotalTags=1\nTagNo1=1A05,Alice\n[TagType]\nTagNo1=T02\n", StartTests.English);
+            using (AnalyzerForm form = Run(null))
+            {
+                Report(form, 1, 0x1A05, 216, 5);
+                Report(form, 2, 0x1A05, 196, 5);
+                Report(form, 1, 0x1A05, 216, 6);
+                // -40 against -60: 30 % of the way from receiver 1 (X 150) to receiver 2 (X 450).
+                Assert.Equal(new ushort[] { 240, 150 }, Position(form, 1));
+                Harness.Stop(form);
+            }
+        }
+
+        [Fact]
+        public void FiveReceiverMethodReferencesEachTripleByItsRankedReceivers()
+        {
+            Harness.Reset("[RouterSet]\nTotalRouters=5\nRNo1=100,100,0\nRNo2=100,300,0\nRNo3=250,200,0\nRNo4=550,150,0\nRNo5=550,350,0\n" +
+                "[RouterGroup]\nRNo1=1\nRNo2=1\nRNo3=1\nRNo4=1\nRNo5=1\n[Groupfun]\nGNo1=2\n[TagSet]\nTotalTags=1\nTagNo1=1A05,Alice\n[TagType]\nTagNo1=T02\n", StartTests.English);
+            using (AnalyzerForm form = Run(null))
+            {
+                // The strongest receivers are 5, 4 and 3, not 1, 2 and 3.
+                int[] rssi = { 183, 184, 195, 209, 212 };
+                for (int receiver = 1; receiver <= 5; receiver++)
+                    Report(form, receiver, 0x1A05, rssi[receiver - 1], 5);
+                Report(form, 1, 0x1A05, rssi[0], 6);
+                Assert.Equal(new ushort[] { 474, 251 }, Position(form, 1));
+                Harness.Stop(form);
+            }
+        }
+
+        [Fact]
+        public void RunAgainWithMoreTagsAndReceiversPositionsTheNewTag()
+        {
+            Harness.Reset("[RouterSet]\nTotalRouters=2\nRNo1=150,150,0\nRNo2=450,150,0\n[RouterGroup]\nRNo1=1\nRNo2=1\n[Groupfun]\nGNo1=1\n" +
+                "[TagSet]\nTotalTags=1\nTagNo1=1A05,Alice\n[TagType]\nTagNo1=T02\n", StartTests.English);
+            using (AnalyzerForm form = Run(null))
+            {
+                Harness.Call(form, "btn_stop_Click", null, EventArgs.Empty);
+                Harness.Pump(() => false, 300);
+                Harness.Get<PictureBox>(form, "pictureBox1").Image = MapTests.Map();
+                Harness.Call(form, "btn_placement_Click", null, EventArgs.Empty);
+                Harness.Call(form, "Map1_MouseDown", Harness.Get<PictureBox>(form, "pictureBox1"), new MouseEventArgs(MouseButtons.Left, 1, 300, 400, 0));
+                Harness.Call(form, "btn_placement_Click", null, EventArgs.Empty);
+                SetAPI.PutINI("TagSet", "TotalTags", "2", Harness.WlsConfig);
+                SetAPI.PutINI("TagSet", "TagNo2", "1B07,Bob", Harness.WlsConfig);
+                RunAgain(form);
+
+                Report(form, 1, 0x1B07, 216, 5);
+                Report(form, 2, 0x1B07, 196, 5);
+                Report(form, 3, 0x1B07, 190, 5);
+                Report(form, 1, 0x1B07, 216, 6);
+                Assert.Equal(new ushort[] { 240, 150 }, Position(form, 2));
                 Harness.Stop(form);
             }
         }
