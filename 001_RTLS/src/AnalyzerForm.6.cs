@@ -66,6 +66,7 @@ namespace RTLS
             Table.tags_power = tags_power;
             Table.tags_cycle = tags_cycle;
             Table.ShowDialog();
+            Table.Dispose();
         }
 
         void floorsNum_SelectedIndexChanged(object sender, EventArgs e)

@@ -196,14 +196,22 @@ namespace RTLS
 
 		private void port_DataReceived(object sender, SerialDataReceivedEventArgs e)
 		{
-			// DataReceived fires on a worker thread. Invoke runs AddReceive on the UI thread, so
-			// the serial read and the grid updates happen there one at a time.
-			base.Invoke(new EventHandler(this.AddReceive));
+			// DataReceived fires on a worker thread. BeginInvoke queues AddReceive on the UI thread,
+			// so the serial read and the grid updates happen there one at a time, and closing the
+			// port on the UI thread never waits on a handler that waits on the UI thread.
+			base.BeginInvoke(new EventHandler(this.AddReceive));
 		}
 
 		private void AddReceive(object s, EventArgs e)
 		{
-			int bytesToRead = this.serialPort.BytesToRead;
+			// A queued call can run after the port was closed; it then finds nothing to read.
+			int bytesToRead = this.serialPort.IsOpen ? this.serialPort.BytesToRead : 0;
+			// Once confirmed, no more is read than completes the current eight-byte frame; the
+			// rest stays in the port for the next call.
+			if (this.isCFG && bytesToRead > 8 - this.resIndex)
+			{
+				bytesToRead = 8 - this.resIndex;
+			}
 			if (bytesToRead <= 0)
 			{
 				return;
@@ -285,8 +293,8 @@ namespace RTLS
 					else
 					{
 						this.prompt_str.Text = text + " Has been set!";
-						this.clean_timer.Enabled = true;
 					}
+					this.clean_timer.Enabled = true;
 					return;
 				}
 			}
@@ -518,6 +526,11 @@ namespace RTLS
 			if (this.TagsList.Rows.Count == 0)
 			{
 				this.MaxTag = 0;
+			}
+			// Deleting the last row leaves the selection on the row that is now last.
+			if (this.SelectIndex >= this.TagsList.Rows.Count)
+			{
+				this.SelectIndex = this.TagsList.Rows.Count - 1;
 			}
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using Xunit;
 
@@ -51,6 +52,27 @@ namespace RTLS.Tests
         }
 
         [Fact]
+        public void TwoTagFramesArrivingTogetherAreBothRegistered()
+        {
+            Harness.Reset("[TagSet]\nTotalTags=1\nTagNo1=1A05,Alice\n[TagType]\nTagNo1=T02\n", StartTests.English);
+            // A device that confirms the connection, then sends two tag frames in one write.
+            string device = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            File.WriteAllText(device, "head -c 2 >/dev/null; printf '\\001\\207\\002\\000\\000\\000'; sleep 0.5; " +
+                "printf '\\002\\210\\033\\007\\001\\371\\001\\003\\002\\210\\034\\011\\002\\371\\001\\003'; cat >/dev/null\n");
+            using (new SerialLine("/dev/ttyUSB1", null, "sh " + device))
+            {
+                TagsMapTable table = Open();
+                DataGridView tags = Harness.Get<DataGridView>(table, "TagsList");
+                Harness.Get<ComboBox>(table, "COM_list").SelectedItem = "/dev/ttyUSB1";
+                Harness.Call(table, "COM_btn_Click", null, EventArgs.Empty);
+                Harness.Pump(() => tags.RowCount == 3, 5000);
+
+                Assert.Equal(new object[] { "1B07", "1C09" }, new[] { tags["TID_r", 1].Value, tags["TID_r", 2].Value });
+                table.Close();
+            }
+        }
+
+        [Fact]
         public void PortWithoutTheDeviceSaysSo()
         {
             Harness.Reset(ThreeTags, StartTests.English);
@@ -99,7 +121,14 @@ namespace RTLS.Tests
             Assert.Equal("N", SetAPI.GetINI("TagTiming", "TagNo1", "", Harness.WlsConfig));
             Assert.Equal("1C09,Carol", SetAPI.GetINI("TagSet", "TagNo2", "", Harness.WlsConfig));
 
+            File.WriteAllText(Harness.WlsConfig, ThreeTags.Replace("\n", "\r\n"));
             table = Open();
+            tags = Harness.Get<DataGridView>(table, "TagsList");
+            // After the last row is deleted, Up moves the row that is now last.
+            Click(table, "TagsList_CellClick", 2, 0);
+            Harness.Call(table, "del_one_Click", null, EventArgs.Empty);
+            Harness.Call(table, "Up_Click", null, EventArgs.Empty);
+            Assert.Equal(new object[] { "1B07", "1A05" }, new[] { tags["TID_r", 0].Value, tags["TID_r", 1].Value });
             Harness.Call(table, "del_all_Click", null, EventArgs.Empty);
             table.Close();
             Assert.Equal("0", SetAPI.GetINI("TagSet", "TotalTags", "", Harness.WlsConfig));
