@@ -499,13 +499,15 @@ namespace RTLS
         {
             // This toggles map placement mode. The button image shows the current state.
             placeyet = !placeyet;
+            // The image it replaces is released; each Resources read is a new bitmap already.
+            btn_placement.Image.Dispose();
             if (placeyet == true)
             {
-                btn_placement.Image = new Bitmap(Properties.Resources.placer2);
+                btn_placement.Image = Properties.Resources.placer2;
             }
             else
             {
-                btn_placement.Image = new Bitmap(Properties.Resources.placer1);
+                btn_placement.Image = Properties.Resources.placer1;
             }
         }
 

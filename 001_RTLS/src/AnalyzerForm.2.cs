@@ -421,13 +421,15 @@ namespace RTLS
             if (beaconyet)
                 return;
             placeyet = !placeyet;
+            // The image it replaces is released; each Resources read is a new bitmap already.
+            btn_placement.Image.Dispose();
             if (placeyet)
             {
-                btn_placement.Image = new Bitmap(Properties.Resources.placer2);
+                btn_placement.Image = Properties.Resources.placer2;
             }
             else
             {
-                btn_placement.Image = new Bitmap(Properties.Resources.placer1);
+                btn_placement.Image = Properties.Resources.placer1;
             }
         }
 
@@ -436,13 +438,14 @@ namespace RTLS
             if (placeyet)
                 return;
             beaconyet = !beaconyet;
+            btn_beacon.Image.Dispose();
             if (beaconyet)
             {
-                btn_beacon.Image = new Bitmap(Properties.Resources.placer2);
+                btn_beacon.Image = Properties.Resources.placer2;
             }
             else
             {
-                btn_beacon.Image = new Bitmap(Properties.Resources.placer1);
+                btn_beacon.Image = Properties.Resources.placer1;
             }
         }
 

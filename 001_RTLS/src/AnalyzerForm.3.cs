@@ -208,6 +208,8 @@ namespace RTLS
 			      // AutoSize shows the map at its pixel size, so mouse coordinates on the box
 			      // match image pixels and the placements stay aligned with the map.
 			      pictureBox1.SizeMode=PictureBoxSizeMode.AutoSize;//設定為圖檔大小
+			      // The map it replaces is released, with the lock on its file.
+			      if (pictureBox1.Image != null) pictureBox1.Image.Dispose();
 			      pictureBox1.Image=image;
 			}
 		}
@@ -226,6 +228,7 @@ namespace RTLS
 			    	// A file that is not an image leaves the map as it was, as on map 1.
 			    	try { image= new Bitmap(ofgMap2.FileName); } catch (Exception) { return; }
 			           pictureBox2.SizeMode=PictureBoxSizeMode.AutoSize;//設定為圖檔大小
+			           if (pictureBox2.Image != null) pictureBox2.Image.Dispose();
 			           pictureBox2.Image=image;
 			}
 		}
@@ -245,6 +248,7 @@ namespace RTLS
 			    	// A file that is not an image leaves the map as it was, as on map 1.
 			    	try { image= new Bitmap(ofgMap3.FileName); } catch (Exception) { return; }
 			           pictureBox3.SizeMode=PictureBoxSizeMode.AutoSize;//設定為圖檔大小
+			           if (pictureBox3.Image != null) pictureBox3.Image.Dispose();
 			           pictureBox3.Image=image;
 			}
 		}

@@ -898,6 +898,9 @@ namespace RTLS
             focusIndex = SelectFocusIndex + 1;
             if (e.RowIndex >= 0 && e.ColumnIndex == 0)
             {
+                // The dialog from the previous click is released before a new one replaces it.
+                if (form_obj != null)
+                    form_obj.Dispose();
                 form_obj = new TagsControl();
                 form_obj.TIDStr = "(標籤碼:" + TagsList["TID_r", e.RowIndex].Value.ToString() + ")";
                 form_obj.NameStr = TagsList["Descrption_r", e.RowIndex].Value.ToString();

@@ -368,11 +368,11 @@ namespace RTLS
 
             try
             {
-                // First() throws when nothing matches, and a null cell Value throws in ToString.
-                // Either one returns silently with no selection, so a name must appear in both
-                // lists to be found.
-                foundRow1 = TagsList.Rows.Cast<DataGridViewRow>().Where(r => r.Cells["Descrption_r"].Value.ToString().Equals(searchValue)).First();
-                foundRow2 = calendarList.Rows.Cast<DataGridViewRow>().Where(r => r.Cells["Name_t"].Value.ToString().Equals(searchValue)).First();
+                // First() throws when nothing matches, which returns silently with no selection,
+                // so a name must appear in both lists (Run fills them together) to be found. An
+                // empty cell reads as "".
+                foundRow1 = TagsList.Rows.Cast<DataGridViewRow>().Where(r => Convert.ToString(r.Cells["Descrption_r"].Value).Equals(searchValue)).First();
+                foundRow2 = calendarList.Rows.Cast<DataGridViewRow>().Where(r => Convert.ToString(r.Cells["Name_t"].Value).Equals(searchValue)).First();
             }
             catch (Exception) { return; }
 
@@ -654,6 +654,9 @@ namespace RTLS
                 // AutoSize sizes the picture box to the map, so mouse coordinates are map pixel
                 // coordinates.
                 pictureBox4.SizeMode = PictureBoxSizeMode.AutoSize;
+                // The map it replaces is released, with the lock on its file.
+                if (pictureBox4.Image != null)
+                    pictureBox4.Image.Dispose();
                 pictureBox4.Image = image;
             }
         }
@@ -681,6 +684,9 @@ namespace RTLS
                 }
 
                 pictureBox5.SizeMode = PictureBoxSizeMode.AutoSize;
+                // The map it replaces is released, with the lock on its file.
+                if (pictureBox5.Image != null)
+                    pictureBox5.Image.Dispose();
                 pictureBox5.Image = image;
             }
         }

@@ -14,6 +14,9 @@ namespace RTLS
     /// </summary>
     private void PageTable_DoubleClick(object sender, EventArgs e)
     {
+      // The dialog from the previous double-click is released before a new one replaces it.
+      if (form_pagetxt != null)
+        form_pagetxt.Dispose();
       form_pagetxt = new TagsDescrption();
       form_pagetxt.language_index = this.lan_i;
       int selectedIndex = this.PageTable.SelectedIndex;
