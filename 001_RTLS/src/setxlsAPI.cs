@@ -70,17 +70,17 @@ namespace RTLS
             //open new worksheet
             try
             {
-                // Any failure to open pathFile, such as a missing file, falls through to building
-                // a new workbook.
+                // A missing pathFile falls through to building a new workbook. An existing file
+                // that fails to open throws to the caller, so it is never saved over.
                 wBook = excelApp.Workbooks.Open(pathFile, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
                             Type.Missing, Type.Missing);
                 wSheet = (Excel.Worksheet)wBook.Sheets[1];
+                wSheet.Activate();
             }
-            catch(Exception ex)
+            catch(Exception) when (!File.Exists(pathFile))
             {
-                excelApp.Workbooks.Add(Type.Missing);
-                wBook = excelApp.Workbooks[1];
+                wBook = excelApp.Workbooks.Add(Type.Missing);
                 wSheet = (Excel.Worksheet)wBook.Worksheets[1];
                 wSheet.Name = "Record";
 
@@ -105,7 +105,7 @@ namespace RTLS
         public void WriteHeaderCell(int row, int col, string str)
         {
             //MarshalExcel
-            wRange = wSheet.Range[excelApp.Cells[row, col], excelApp.Cells[row, col]];
+            wRange = wSheet.Range[wSheet.Cells[row, col], wSheet.Cells[row, col]];
             wRange.Select();
             wRange.Font.Color = ColorTranslator.ToOle(Color.White);
             wRange.Interior.Color = ColorTranslator.ToOle(Color.DimGray);
@@ -132,7 +132,7 @@ namespace RTLS
             }
             
             //MarshalWorkbook
-            excelApp.Cells[row,col] = str;       //write data into cell
+            wSheet.Cells[row,col] = str;       //write data into cell
 
             wRange.HorizontalAlignment = Excel.XlHAlign.xlHAlignCenter;    
         }
@@ -140,10 +140,10 @@ namespace RTLS
         public void WriteCell(int row, int col, string str)
         {
             //MarshalWorkbook
-            excelApp.Cells[row, col] = str;       //write data into cell
+            wSheet.Cells[row, col] = str;       //write data into cell
 
             //MarshalExcel
-            wRange = wSheet.Range[excelApp.Cells[row, col], excelApp.Cells[row, col]];
+            wRange = wSheet.Range[wSheet.Cells[row, col], wSheet.Cells[row, col]];
             if (col == 1 || col == 2 || col == 3)      //number as text
             {
                 wRange.NumberFormat = "@";
@@ -153,7 +153,7 @@ namespace RTLS
 
         public string ReadCell(int row, int col)
         {
-            wRange = (Excel.Range)excelApp.Cells[row, col];
+            wRange = (Excel.Range)wSheet.Cells[row, col];
             // An empty cell reads as "".
             string ss = "";
             if (wRange.Value2 != null)
@@ -172,14 +172,22 @@ namespace RTLS
                 Directory.CreateDirectory(pathFile.Substring(0, pathFile.LastIndexOf(@"\")));
 
             // xlExcel8 is the 97-2003 .xls format, so pathFile's extension should match it.
-            wBook.SaveAs(pathFile, Excel.XlFileFormat.xlExcel8, System.Reflection.Missing.Value, System.Reflection.Missing.Value,
+            try
+            {
+                wBook.SaveAs(pathFile, Excel.XlFileFormat.xlExcel8, System.Reflection.Missing.Value, System.Reflection.Missing.Value,
                                                 System.Reflection.Missing.Value, System.Reflection.Missing.Value, Excel.XlSaveAsAccessMode.xlNoChange,
                                                    System.Reflection.Missing.Value, System.Reflection.Missing.Value,
                                                    System.Reflection.Missing.Value, System.Reflection.Missing.Value,
                                                    System.Reflection.Missing.Value);
-            // Quit closes the whole Excel instance, including one that was reused, so call this
-            // only after SaveAs.
-            excelApp.Quit();
+            }
+            finally
+            {
+                // Only this workbook is closed, saved or not; Excel itself quits only when no
+                // other workbook, such as a user's in a reused instance, is left open.
+                wBook.Close(false);
+                if (excelApp.Workbooks.Count == 0)
+                    excelApp.Quit();
+            }
 
         }
     }
