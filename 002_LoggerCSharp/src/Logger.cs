@@ -39,11 +39,13 @@ namespace LoggerCSharp
                 try
                 {
                     //---建立串流物件---//------------------//
-                    _Logger = new StreamWriter(_FilePathName, true, System.Text.Encoding.GetEncoding("big5"));
-
+                    // using closes the file even when the write fails.
+                    using (_Logger = new StreamWriter(_FilePathName, true, System.Text.Encoding.GetEncoding("big5")))
+                    {
                      // Write adds no newline, so callers must supply their own line breaks.
                      _Logger.Write(LogMSG);
                      _Logger.Close();
+                    }
                 }
                 catch
                 {
