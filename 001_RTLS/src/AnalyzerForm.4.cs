@@ -77,6 +77,8 @@ namespace RTLS
             // Word 0 must equal the number of words after it; a frame of 18 words needs word 0 =
             // 17. Any other length is dumped in hex to the exception log and dropped before
             // anything is stored.
+            // temp collects the hex dump of this frame for that log, the record log and the catch
+            // block at the end.
             temp = "";
             if (message.Length != message[0] + 1)
             {
@@ -86,9 +88,6 @@ namespace RTLS
                 _DebugLogger.WriteLog(strRecord + temp + "---資料長度錯誤!\r\n");
                 return;
             }
-            // temp collects the hex dump of this frame for the record log and for the catch block
-            // at the end.
-            temp = "";
             try
             {
                 /*  *****************Log****************************/

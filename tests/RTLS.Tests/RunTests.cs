@@ -14,6 +14,9 @@ namespace RTLS.Tests
             "[RouterSet]\nTotalRouters=3\nRNo1=150,150,0\nRNo2=450,150,0\nRNo3=300,400,0\n" +
             "[RouterGroup]\nRNo1=1\nRNo2=1\nRNo3=1\n[Groupfun]\nGNo1=2\n" +
             "[TagSet]\nTotalTags=2\nTagNo1=1A05,Alice\nTagNo2=1B07,Bob\n[TagType]\nTagNo1=T02\nTagNo2=T01\n";
+        public const string TwoReceiversOneTagTwoPointMode =
+            "[RouterSet]\nTotalRouters=2\nRNo1=150,150,0\nRNo2=450,150,0\n[RouterGroup]\nRNo1=1\nRNo2=1\n[Groupfun]\nGNo1=1\n" +
+            "[TagSet]\nTotalTags=1\nTagNo1=1A05,Alice\n[TagType]\nTagNo1=T02\n";
         public const string Layout = "R 1 150 150 0\nR 2 450 150 0\nR 3 300 400 0\nT 1A05 220 200 0\nT 1B07 400 330 0\n";
 
         public static string LayoutFile(string layout)
@@ -213,8 +216,7 @@ namespace RTLS.Tests
         [Fact]
         public void TwoReceiverMethodWeighsTheStrongerReceiver()
         {
-            Harness.Reset("[RouterSet]\nTotalRouters=2\nRNo1=150,150,0\nRNo2=450,150,0\n[RouterGroup]\nRNo1=1\nRNo2=1\n[Groupfun]\nGNo1=1\n" +
-                "[TagSet]\nTotalTags=1\nTagNo1=1A05,Alice\n[TagType]\nTagNo1=T02\n", StartTests.English);
+            Harness.Reset(TwoReceiversOneTagTwoPointMode, StartTests.English);
             using (AnalyzerForm form = Run(null))
             {
                 Report(form, 1, 0x1A05, 216, 5);
@@ -246,8 +248,7 @@ namespace RTLS.Tests
         [Fact]
         public void RunAgainWithMoreTagsAndReceiversPositionsTheNewTag()
         {
-            Harness.Reset("[RouterSet]\nTotalRouters=2\nRNo1=150,150,0\nRNo2=450,150,0\n[RouterGroup]\nRNo1=1\nRNo2=1\n[Groupfun]\nGNo1=1\n" +
-                "[TagSet]\nTotalTags=1\nTagNo1=1A05,Alice\n[TagType]\nTagNo1=T02\n", StartTests.English);
+            Harness.Reset(TwoReceiversOneTagTwoPointMode, StartTests.English);
             using (AnalyzerForm form = Run(null))
             {
                 Harness.Call(form, "btn_stop_Click", null, EventArgs.Empty);
