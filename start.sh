@@ -9,7 +9,7 @@ set -euo pipefail
 cd "$(dirname "$0")"
 layout=$(realpath "${1:-stubs/Receivers/layout.txt}")
 dotnet build RTLS.sln -nologo -v q
-app=$PWD/001_RTLS/src/bin/Debug/net48
+app=$PWD/RTLS/bin/Debug/net48
 stubs=$PWD/stubs
 mkdir -p "$app/Log"
 socat pty,raw,echo=0,link=/dev/ttyUSB0 "EXEC:\"mono $stubs/Receivers/bin/Debug/net48/Receivers.exe $layout\"" 2>>"$app/Log/receivers.txt" &
