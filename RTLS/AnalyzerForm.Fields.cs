@@ -211,10 +211,10 @@ namespace RTLS
 		private int fieldCount;
 
 		//polling parameters
-		byte tags_channel = (byte)(0x18);//24
-		byte tags_power = (byte)(2);//2
-		byte tags_cycle = (byte)(0x06);//1.1sec
-		byte tags_tolerance = (byte)(0x00);
+		byte tags_channel = 0x18;//24
+		byte tags_power = 2;//2
+		byte tags_cycle = 0x06;//1.1sec
+		byte tags_tolerance = 0x00;
         //control the connection
         private bool analyzer_stop = false;
 		

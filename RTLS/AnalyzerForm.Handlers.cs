@@ -602,7 +602,7 @@ namespace RTLS
                         // This is the reflected form of polynomial 0x8005 used by Modbus CRC-16,
                         // processed LSB first. For i = 1, the eight shifts give Crc16_Table[1] =
                         // 0xC0C1.
-                        crcword = (UInt16)(((UInt16)(crcword >> 1)) ^ ((UInt16)0xA001));
+                        crcword = (UInt16)((crcword >> 1) ^ 0xA001);
                     }
                     else
                     {
@@ -618,7 +618,7 @@ namespace RTLS
             // Folds one byte into the running CRC through the table. The caller chains the
             // returned value across every byte of the frame, so the call order must follow the
             // byte order.
-            sys_crc16 = (UInt16)((UInt16)Crc16_Table[(sys_crc16 ^ pData) & 0xff] ^ (UInt16)(sys_crc16 >> 8));
+            sys_crc16 = (UInt16)(Crc16_Table[(sys_crc16 ^ pData) & 0xff] ^ (sys_crc16 >> 8));
 
             return sys_crc16;
         }

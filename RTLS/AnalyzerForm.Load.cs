@@ -378,7 +378,7 @@ namespace RTLS
             {
                 // A left click cycles the group 1 → 2 → … → 10 → 1, so Group_Image needs at least
                 // 10 images.
-                routerinfo[count].groupNum = (routerinfo[count].groupNum % 10) + 1;
+                routerinfo[count].groupNum = (routerinfo[count].groupNum % MaxGroup) + 1;
                 routerinfo[count].pixGArray.Image = Group_Image[routerinfo[count].groupNum - 1];
                 SetPictureBoxTransparent(routerinfo[count].pixGArray, routerinfo[count].pixGArray.Image);
 

@@ -310,7 +310,7 @@ namespace RTLS
             {
                 // This cycles groupNum through 1..10 (10 becomes 1, 3 becomes 4), so Group_Image
                 // must hold at least ten images.
-                routerinfo[num].groupNum = (routerinfo[num].groupNum % 10) + 1;
+                routerinfo[num].groupNum = (routerinfo[num].groupNum % MaxGroup) + 1;
                 routerinfo[num].pixGArray.Image = Group_Image[(routerinfo[num].groupNum - 1)];
                 SetPictureBoxTransparent(routerinfo[num].pixGArray, routerinfo[num].pixGArray.Image);
                 pictureBox1.Controls.Add(routerinfo[num].pixGArray);

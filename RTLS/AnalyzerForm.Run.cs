@@ -262,7 +262,7 @@ namespace RTLS
 			
 				// Only the floor selected in floorsNum must have receivers placed.
 				if(ret==0){
-					if(Array.IndexOf(P_Layers, (int)0, 0, totalReceiver) < 0){
+					if(Array.IndexOf(P_Layers, 0, 0, totalReceiver) < 0){
 						
 						MessageBox.Show("Please place routers.");	
 						return;
@@ -270,7 +270,7 @@ namespace RTLS
 				
 				} else if(ret==1){
 					
-					if(Array.IndexOf(P_Layers, (int)1, 0, totalReceiver) < 0){
+					if(Array.IndexOf(P_Layers, 1, 0, totalReceiver) < 0){
 						
 						
 						MessageBox.Show("Please place routers on 2F.");	
@@ -278,7 +278,7 @@ namespace RTLS
 					}
 				} else if(ret==2){
 					
-					if(Array.IndexOf(P_Layers, (int)2, 0, totalReceiver) < 0){
+					if(Array.IndexOf(P_Layers, 2, 0, totalReceiver) < 0){
 						
 						MessageBox.Show("Please place routers on 3F.");	
 						return;
@@ -529,13 +529,13 @@ namespace RTLS
 						// A value of 0 means the bound is unset, so the first receiver always
 						// seeds it.
 						if(Px[i] <= minPx || minPx == 0)
-			  		    		 minPx = (Int32)Px[i];
+			  		    		 minPx = Px[i];
 			 			   if(Px[i] >= MaxPx || MaxPx == 0)
-			  		    		 MaxPx = (Int32)Px[i];	
+			  		    		 MaxPx = Px[i];	
 			  			   if(Py[i] <= minPy || minPy == 0)
-							     minPy = (Int32)Py[i];			  	    
+							     minPy = Py[i];			  	    
 			  			   if(Py[i] >= MaxPy || MaxPy == 0)
-							     MaxPy = (Int32)Py[i];			  	    
+							     MaxPy = Py[i];			  	    
 			   					 
 			  	}
 		    			
