@@ -31,10 +31,10 @@ namespace RTLS
             }
             else
             {
-                uint num = 0;
-                int[] numArray = new int[5];
-                int num2 = 0;
-                int num3 = 0;
+                uint maxRssiRouter = 0;
+                int[] rankedRssi = new int[5];
+                int rssiSwap = 0;
+                int routerSwap = 0;
                 int num4 = 0;
                 int num5 = 0;
                 int num6 = 0;
@@ -54,7 +54,7 @@ namespace RTLS
                 int num20 = 0;
                 bool flag = false;
                 // Timestamp in the form yyyy/MM/dd HH:mm:ss, used only in log lines.
-                string str = DateTime.Now.ToString("yyyy") + "/" + DateTime.Now.ToString("MM") + @"/" + DateTime.Now.ToString("dd") + @" " + DateTime.Now.ToString("HH") + ":" + DateTime.Now.ToString("mm") + @":" + DateTime.Now.ToString("ss");
+                string timestamp = DateTime.Now.ToString("yyyy") + "/" + DateTime.Now.ToString("MM") + @"/" + DateTime.Now.ToString("dd") + @" " + DateTime.Now.ToString("HH") + ":" + DateTime.Now.ToString("mm") + @":" + DateTime.Now.ToString("ss");
                 Selected_groupNum = 0;
                 // Register +1 gets the tag number and +5 gets update_sn. Registers +0, +2 and +3
                 // are written only once a strongest receiver has been found.
@@ -67,7 +67,7 @@ namespace RTLS
                 // The start value -256 equals a raw reading of 0 minus 0x100, and the test below
                 // is strict. So a reading of 0 can never be chosen as strongest. Example: raw 200
                 // is compared as -56.
-                numArray[0] = -256;
+                rankedRssi[0] = -256;
                 for (int i = 0; i < totalReceiver; i++)
                 {
                     // past_nodeinfo[0] takes precedence over current_nodeinfo when both hold
@@ -83,11 +83,11 @@ namespace RTLS
                             System.Threading.Monitor.Enter(this._thisLock, ref lockTaken);
 
                             this._Record.WriteLog("[" + i.ToString() + "]KKK" + update_sn[t - 1].ToString("X2") + ",p:" + past_nodeinfo[0][t - 1].sn[i].ToString("X2") + "\r\n");
-                            if (((past_nodeinfo[0][t - 1].rssi[i] - 0x100) > numArray[0]))
+                            if (((past_nodeinfo[0][t - 1].rssi[i] - 0x100) > rankedRssi[0]))
                             {
-                                numArray[0] = past_nodeinfo[0][t - 1].rssi[i] - 0x100;
-                                // num is the 1-based number of the strongest receiver so far.
-                                num = (ushort)(i + 1);
+                                rankedRssi[0] = past_nodeinfo[0][t - 1].rssi[i] - 0x100;
+                                // maxRssiRouter is the 1-based number of the strongest receiver so far.
+                                maxRssiRouter = (ushort)(i + 1);
                             }
                             nodeinfo[t - 1].sn[i] = past_nodeinfo[0][t - 1].sn[i];
                             nodeinfo[t - 1].rssi[i] = past_nodeinfo[0][t - 1].rssi[i];
@@ -109,10 +109,10 @@ namespace RTLS
 
                             this._Record.WriteLog("[" + i.ToString() + "]NNN" + update_sn[t - 1].ToString("X2") + ",p:" + past_nodeinfo[0][t - 1].sn[i].ToString("X2") + "\r\n");
 
-                            if (((current_nodeinfo[t - 1].rssi[i] - 0x100) > numArray[0]))
+                            if (((current_nodeinfo[t - 1].rssi[i] - 0x100) > rankedRssi[0]))
                             {
-                                numArray[0] = current_nodeinfo[t - 1].rssi[i] - 0x100;
-                                num = (ushort)(i + 1);
+                                rankedRssi[0] = current_nodeinfo[t - 1].rssi[i] - 0x100;
+                                maxRssiRouter = (ushort)(i + 1);
                             }
                             nodeinfo[t - 1].sn[i] = current_nodeinfo[t - 1].sn[i];
                             nodeinfo[t - 1].rssi[i] = current_nodeinfo[t - 1].rssi[i];
@@ -133,19 +133,19 @@ namespace RTLS
                         nodeinfo[t - 1].alarm[i] = 0;
                     }
                 }
-                // num stays 0 when no receiver holds update_sn for this tag, or when every
+                // maxRssiRouter stays 0 when no receiver holds update_sn for this tag, or when every
                 // matching reading is raw 0. Then only registers +1 and +5 and the grid cell have
                 // been refreshed, and update_sn is not advanced.
-                if (num != 0)
+                if (maxRssiRouter != 0)
                 {
                     // fieldStartIndex is 0 from here on, so every + fieldStartIndex term below
                     // adds nothing.
                     fieldStartIndex = 0;
                     // groupNum is 1-based, and Selected_groupNum is the 0-based group index.
-                    Selected_groupNum = routerinfo[num - 1].groupNum - 1;
-                    this._Record.WriteLog(string.Format("---------maxRSSI_pos = {0}, maxRSSI_value={1}\r\n", num, numArray[0]));
+                    Selected_groupNum = routerinfo[maxRssiRouter - 1].groupNum - 1;
+                    this._Record.WriteLog(string.Format("---------maxRSSI_pos = {0}, maxRSSI_value={1}\r\n", maxRssiRouter, rankedRssi[0]));
                     this._Record.WriteLog(string.Format("---------Selected_groupNum = {0}\r\n", Selected_groupNum));
-                    this._Record.WriteLog(string.Format("{0}, TID[{1}]----Update....\r\n", str, t));
+                    this._Record.WriteLog(string.Format("{0}, TID[{1}]----Update....\r\n", timestamp, t));
                     // Only T01..T04 set register +0. Any other type leaves it unchanged.
                     switch (TagsList["Type_r", t - 1].Value.ToString())
                     {
@@ -174,8 +174,8 @@ namespace RTLS
                     }
                     this._Record.WriteLog("-----------------p 2-----------\r\n");
                     this._Record.WriteLog(string.Format("Selected_groupNum={0}, Selected_groupSize={1}\r\n", Selected_groupNum, groupinfo[Selected_groupNum].size));
-                    num2 = 0;
-                    num3 = 0;
+                    rssiSwap = 0;
+                    routerSwap = 0;
                     // num4 becomes min(sampleCount, 5, group size), the number of ranked
                     // receivers. Example: 7 samples in a group of 4 gives 4.
                     num4 = sampleCount[t - 1];
@@ -201,20 +201,20 @@ namespace RTLS
                         {
                             if ((nodeinfo[t - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[j] - 1] >= nodeinfo[t - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[i] - 1]))
                             {
-                                num2 = nodeinfo[t - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[i] - 1];
+                                rssiSwap = nodeinfo[t - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[i] - 1];
                                 nodeinfo[t - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[i] - 1] = nodeinfo[t - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[j] - 1];
-                                nodeinfo[t - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[j] - 1] = num2;
-                                num3 = Maxfive_rssipos[t - 1][i];
+                                nodeinfo[t - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[j] - 1] = rssiSwap;
+                                routerSwap = Maxfive_rssipos[t - 1][i];
                                 Maxfive_rssipos[t - 1][i] = Maxfive_rssipos[t - 1][j];
-                                Maxfive_rssipos[t - 1][j] = (ushort)num3;
+                                Maxfive_rssipos[t - 1][j] = (ushort)routerSwap;
                             }
                         }
                         this._Record.WriteLog(string.Concat(new object[] { "---------rssi sort[", i, "]: ", nodeinfo[t - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[i] - 1] - 0x100, ", Router:", Maxfive_rssipos[t - 1][i], "\r\n" }));
                     }
-                    // numArray has five slots, which the cap of 5 above keeps within range.
+                    // rankedRssi has five slots, which the cap of 5 above keeps within range.
                     for (int i = 0; i < num4; i++)
                     {
-                        numArray[i] = nodeinfo[t - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[i] - 1];
+                        rankedRssi[i] = nodeinfo[t - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[i] - 1];
                     }
                     // Copies the ranked values into rssi slots 0..num4-1, where the intersection
                     // code reads them (plus fieldStartIndex, which is 0 here). This overwrites the
@@ -222,7 +222,7 @@ namespace RTLS
                     // from past_nodeinfo and current_nodeinfo.
                     for (int k = 0; k < num4; k++)
                     {
-                        nodeinfo[t - 1].rssi[k] = numArray[k];
+                        nodeinfo[t - 1].rssi[k] = rankedRssi[k];
                     }
 
                     // Branch order matters. Two samples always take the two-router method, even
@@ -237,11 +237,11 @@ namespace RTLS
                         {
                             this._Record.WriteLog("-----------1 Router method!------------\r\n");
 
-                            // numArray[0] now holds the raw strongest value, not the value minus
+                            // rankedRssi[0] now holds the raw strongest value, not the value minus
                             // 0x100 found in the scan, so rssiHold is compared on the raw scale.
                             // An rssiHold of 0 disables the test. When the test fails nothing is
                             // drawn, but update_sn still advances.
-                            if (routerinfo[Maxfive_rssipos[t - 1][0] - 1].rssiHold == 0 || (numArray[0] > routerinfo[Maxfive_rssipos[t - 1][0] - 1].rssiHold))
+                            if (routerinfo[Maxfive_rssipos[t - 1][0] - 1].rssiHold == 0 || (rankedRssi[0] > routerinfo[Maxfive_rssipos[t - 1][0] - 1].rssiHold))
                             {
                                 TolerantCount[t - 1] = 0;
                                 this._Record.WriteLog("-----------GoGo1!------------\r\n");
@@ -254,7 +254,7 @@ namespace RTLS
                                 // one receiver, 0x200 for two, 0x300 for three, 0x400 for four and
                                 // 0x500 for five.
                                 slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 5)] = (ushort)(slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 5)] | 0x100);
-                                this._Record.WriteLog(str + ", Tag No." + t + "<" + Maxfive_rssipos[t - 1][0].ToString() + "-->:( " + (Px[Maxfive_rssipos[t - 1][0] - 1] + 50 - 13) + ", " + (Py[Maxfive_rssipos[t - 1][0] - 1] + 50 - 13) + " )\r\n");
+                                this._Record.WriteLog(timestamp + ", Tag No." + t + "<" + Maxfive_rssipos[t - 1][0].ToString() + "-->:( " + (Px[Maxfive_rssipos[t - 1][0] - 1] + 50 - 13) + ", " + (Py[Maxfive_rssipos[t - 1][0] - 1] + 50 - 13) + " )\r\n");
                                 this._Record.WriteLog("(------case 1_points:(" + (Px[Maxfive_rssipos[t - 1][0] - 1] + 50 - 13) + ", " + (Py[Maxfive_rssipos[t - 1][0] - 1] + 50 - 13) + " )\r\n");
                                 // Icon priority runs from the focused tag, to an alarm, to a
                                 // LowPowerCount of 10 or more, and finally to the normal icon.
@@ -394,7 +394,7 @@ namespace RTLS
                                 this.peoArray[t - 1] = new PictureBox();
                             }
                             slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 5)] = (ushort)(slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 5)] | 0x200);
-                            this._Record.WriteLog(str + ", Tag No." + t + @"<"
+                            this._Record.WriteLog(timestamp + ", Tag No." + t + @"<"
                                 + Maxfive_rssipos[t - 1][0].ToString() + Maxfive_rssipos[t - 1][1].ToString() + @"->:"
                                 );
                             this._Record.WriteLog("(------case 2_points:(" + (num16 - 13) + ", " + (num17 - 13) + " )\r\n");
