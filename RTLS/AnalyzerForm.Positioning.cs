@@ -36,10 +36,8 @@ namespace RTLS
                 int rssiSwap = 0;
                 int routerSwap = 0;
                 int num4 = 0;
-                int num5 = 0;
-                int num6 = 0;
-                int num7 = 0;
-                int num8 = 0;
+                int iconX = 0;
+                int iconY = 0;
                 int num9 = 0;
                 int num10 = 0;
                 int num11 = 0;
@@ -52,7 +50,6 @@ namespace RTLS
                 double num18 = 0.0;
                 int num19 = 0;
                 int num20 = 0;
-                bool flag = false;
                 // Timestamp in the form yyyy/MM/dd HH:mm:ss, used only in log lines.
                 string timestamp = DateTime.Now.ToString("yyyy") + "/" + DateTime.Now.ToString("MM") + @"/" + DateTime.Now.ToString("dd") + @" " + DateTime.Now.ToString("HH") + ":" + DateTime.Now.ToString("mm") + @":" + DateTime.Now.ToString("ss");
                 Selected_groupNum = 0;
@@ -275,17 +272,15 @@ namespace RTLS
                                     this.peoArray[t - 1].Image = Resources.people_b;
                                 }
                                 SetPictureBoxTransparent(peoArray[t - 1], peoArray[t - 1].Image);
-                                num5 = Px[Maxfive_rssipos[t - 1][0] - 1];
-                                num6 = Py[Maxfive_rssipos[t - 1][0] - 1];
-                                num7 = Px[Maxfive_rssipos[t - 1][0] - 1] + 50 - 13;
-                                num8 = Py[Maxfive_rssipos[t - 1][0] - 1] + 50 - 13;
-                                // Registers get num7 + 13, i.e. the Px/Py entry plus 50. Example:
+                                iconX = Px[Maxfive_rssipos[t - 1][0] - 1] + 50 - 13;
+                                iconY = Py[Maxfive_rssipos[t - 1][0] - 1] + 50 - 13;
+                                // Registers get iconX + 13, i.e. the Px/Py entry plus 50. Example:
                                 // an entry of 200 puts the icon at 237 and the register at 250.
                                 // The ushort cast keeps the low 16 bits, so a negative value wraps
                                 // to a large number.
-                                slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 2)] = (ushort)((ushort)(num7 + 13));
-                                slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 3)] = (ushort)((ushort)(num8 + 13));
-                                this.peoArray[t - 1].Location = new Point(num7, num8);
+                                slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 2)] = (ushort)(iconX + 13);
+                                slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 3)] = (ushort)(iconY + 13);
+                                this.peoArray[t - 1].Location = new Point(iconX, iconY);
                                 this.peoArray[t - 1].SizeMode = PictureBoxSizeMode.AutoSize;
 
                                 if (!calendar_main_panel.Visible)
@@ -320,7 +315,7 @@ namespace RTLS
                                 }
                                 // The label sits 5 pixels left of the icon's top-left corner and
                                 // 30 pixels below it.
-                                peoLabel[t - 1].Location = new Point(num7 - 5, num8 + 30);
+                                peoLabel[t - 1].Location = new Point(iconX - 5, iconY + 30);
                                 peoLabel[t - 1].Size = new Size(130, 15);
                                 peoLabel[t - 1].Text = TagsList["Descrption_r", t - 1].Value.ToString() + "," + update_sn[t - 1].ToString("X2");
                                 peoLabel[t - 1].Name = "people_lab" + t.ToString();
