@@ -47,7 +47,7 @@ namespace RTLS
                 int num15 = 0;
                 int num16 = 0;
                 int num17 = 0;
-                double num18 = 0.0;
+                double keptPoints = 0.0;
                 int num19 = 0;
                 int num20 = 0;
                 // Timestamp in the form yyyy/MM/dd HH:mm:ss, used only in log lines.
@@ -810,9 +810,9 @@ namespace RTLS
                             premappoint3((uint)t, j, alg_table1[j][0], alg_table1[j][1], 4);
                         }
 
-                        // num18 counts triples that are not discarded. Here it is only logged, and
+                        // keptPoints counts triples that are not discarded. Here it is only logged, and
                         // it is reset before the filtering below.
-                        num18 = 4;
+                        keptPoints = 4;
                         // num20 counts the discarded triples, whose results the X ordering puts
                         // first, so the reference index below is the middle of the others: 4 / 2
                         // when none is discarded.
@@ -943,7 +943,7 @@ namespace RTLS
                                     // to the front, where num20 keeps the windows past it.
                                     if (flag_thr == "=")
                                     {
-                                        num18--;
+                                        keptPoints--;
                                         if (Debug)
                                         {
                                             this._Record.WriteLog("-----------fault[" + j + "]:Discrete-------------------\r\n");
@@ -1014,7 +1014,7 @@ namespace RTLS
                             }
                             if (Debug)
                             {
-                                this._Record.WriteLog("------interval sample points:" + num18 + "\r\n");
+                                this._Record.WriteLog("------interval sample points:" + keptPoints + "\r\n");
                             }
                         }
                         if (Debug)
@@ -1026,7 +1026,7 @@ namespace RTLS
                         {
                             return;
                         }
-                        num18 = 0;
+                        keptPoints = 0;
                         for (uint j = 0; j < 4; j++)
                         {
                             if (Debug)
@@ -1042,13 +1042,13 @@ namespace RTLS
                             if (PxPoint[t - 1][j * 6] >= PxPoint[t - 1][(num20 + (uint)((4 - num20) / 2)) * 6]- (form_config.Fetch_select+1)*50
                                 && PxPoint[t - 1][j * 6] <= PxPoint[t - 1][(num20 + (uint)((4 - num20) / 2)) * 6] + (form_config.Fetch_select + 1) * 50)
                             {
-                                PxPoint[t - 1][(uint)num18 * 6] = PxPoint[t - 1][j * 6];
-                                PyPoint[t - 1][(uint)num18 * 6] = PyPoint[t - 1][j * 6];
-                                num18 += 1;
+                                PxPoint[t - 1][(uint)keptPoints * 6] = PxPoint[t - 1][j * 6];
+                                PyPoint[t - 1][(uint)keptPoints * 6] = PyPoint[t - 1][j * 6];
+                                keptPoints += 1;
                             }
                         }
 
-                        for (uint j = 0; j < num18; j++)
+                        for (uint j = 0; j < keptPoints; j++)
                         {
                             if (Debug)
                             {
@@ -1069,17 +1069,17 @@ namespace RTLS
                         }
 
                         num4 = 0;
-                        for (uint j = 0; j < num18; j++)
+                        for (uint j = 0; j < keptPoints; j++)
                         {
                             if (Debug)
                             {
                                 this._Record.WriteLog("------point y sort[" + j + "]:(" + PxPoint[t - 1][j * 6] + ", " + PyPoint[t - 1][(j * 6)] + ")\r\n");
                             }
-                            // The reference is slot (num18 / 2 - 1) * 6, and num18 is a double. So
+                            // The reference is slot (keptPoints / 2 - 1) * 6, and keptPoints is a double. So
                             // 4 gives slot 6, and 1 gives -0.5, which the uint cast truncates to
                             // 0. The reference matches itself when j reaches it, so num4 ends at
                             // least 1 and the average below never divides by zero.
-                            if (PyPoint[t - 1][(j * 6)] >= PyPoint[t - 1][(uint)(num18 / 2-1) * 6] - (form_config.Fetch_select + 1) * 50 && PyPoint[t - 1][(j * 6)] <= PyPoint[t - 1][(uint)(num18 / 2-1) * 6] + (form_config.Fetch_select + 1) * 50)
+                            if (PyPoint[t - 1][(j * 6)] >= PyPoint[t - 1][(uint)(keptPoints / 2-1) * 6] - (form_config.Fetch_select + 1) * 50 && PyPoint[t - 1][(j * 6)] <= PyPoint[t - 1][(uint)(keptPoints / 2-1) * 6] + (form_config.Fetch_select + 1) * 50)
                             {
                                 PxPoint[t - 1][num4 * 6] = PxPoint[t - 1][(j * 6)];
                                 PyPoint[t - 1][num4 * 6] = PyPoint[t - 1][(j * 6)];
@@ -1249,7 +1249,7 @@ namespace RTLS
                             premappoint3((uint)t, j, alg_table2[j][0], alg_table2[j][1], 5);
                         }
 
-                        num18 = 10;
+                        keptPoints = 10;
                         num20 = 0;
 
 
@@ -1359,7 +1359,7 @@ namespace RTLS
                                     // becomes the -999999 mark, counted in num20.
                                     if (flag_thr == "=")
                                     {
-                                        num18--;
+                                        keptPoints--;
 
                                         if (Debug)
                                         {
@@ -1424,29 +1424,29 @@ namespace RTLS
                             }
                             if (Debug)
                             {
-                                this._Record.WriteLog("------interval sample points:" + num18 + "\r\n");
+                                this._Record.WriteLog("------interval sample points:" + keptPoints + "\r\n");
                             }
                         }
                         if (num20 == 10)
                         {
                             return;
                         }
-                        num18 = 0;
+                        keptPoints = 0;
                         // With ten triples and num20 at 0, the reference is slot (10 / 2) * 6 =
-                        // 30, the sixth point in X order. It matches itself, so num18 ends at
+                        // 30, the sixth point in X order. It matches itself, so keptPoints ends at
                         // least 1.
                         for (uint j = 0; j < 10; j++)
                         {
                             if (PxPoint[t - 1][j * 6] >= PxPoint[t - 1][(num20 + (uint)((10 - num20) / 2)) * 6] - (form_config.Fetch_select + 1) * 50
                                 && PxPoint[t - 1][j * 6] <= PxPoint[t - 1][(num20 + (uint)((10 - num20) / 2)) * 6] + (form_config.Fetch_select + 1) * 50)
                             {
-                                PxPoint[t - 1][(uint)num18 * 6] = PxPoint[t - 1][j * 6];
-                                PyPoint[t - 1][(uint)num18 * 6] = PyPoint[t - 1][j * 6];
-                                num18 += 1;
+                                PxPoint[t - 1][(uint)keptPoints * 6] = PxPoint[t - 1][j * 6];
+                                PyPoint[t - 1][(uint)keptPoints * 6] = PyPoint[t - 1][j * 6];
+                                keptPoints += 1;
                             }
                         }
 
-                        for (uint j = 0; j < num18; j++)
+                        for (uint j = 0; j < keptPoints; j++)
                         {
                             if (Debug2)
                             {
@@ -1471,17 +1471,17 @@ namespace RTLS
                             this._Record.WriteLog("------invalidCount:" + num20 + "\r\n");
                         }
                         num4 = 0;
-                        for (uint j = 0; j < num18; j++)
+                        for (uint j = 0; j < keptPoints; j++)
                         {
                             if (Debug2)
                             {
                                 this._Record.WriteLog("------point y sort[" + j + "]:(" + PxPoint[t - 1][j * 6] + ", " + PyPoint[t - 1][(j * 6)] + ")\r\n");
                             }
                             // Same filter as the four-router method, but the reference is slot
-                            // (num18 / 2) * 6. For example, num18 of 3 gives 1.5, cast to 1, so
-                            // slot 6. A num18 of 1 gives slot 0.
-                            if (PyPoint[t - 1][(j * 6)] >= PyPoint[t - 1][(uint)((num18 / 2)) * 6] - (form_config.Fetch_select + 1) * 50
-                                && PyPoint[t - 1][(j * 6)] <= PyPoint[t - 1][(uint)((num18 / 2)) * 6] + (form_config.Fetch_select + 1) * 50)
+                            // (keptPoints / 2) * 6. For example, keptPoints of 3 gives 1.5, cast to 1, so
+                            // slot 6. A keptPoints of 1 gives slot 0.
+                            if (PyPoint[t - 1][(j * 6)] >= PyPoint[t - 1][(uint)((keptPoints / 2)) * 6] - (form_config.Fetch_select + 1) * 50
+                                && PyPoint[t - 1][(j * 6)] <= PyPoint[t - 1][(uint)((keptPoints / 2)) * 6] + (form_config.Fetch_select + 1) * 50)
                             {
                                 PxPoint[t - 1][num4 * 6] = PxPoint[t - 1][(j * 6)];
                                 PyPoint[t - 1][num4 * 6] = PyPoint[t - 1][(j * 6)];
