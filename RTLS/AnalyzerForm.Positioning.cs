@@ -414,8 +414,8 @@ namespace RTLS
                             num10 = num17 - 13;
                             // This method writes the interpolated point directly, with no
                             // move_bound smoothing.
-                            slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 2)] = (ushort)((ushort)(num9 + 13));
-                            slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 3)] = (ushort)((ushort)(num10 + 13));
+                            slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 2)] = (ushort)(num9 + 13);
+                            slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 3)] = (ushort)(num10 + 13);
                             this.peoArray[t - 1].Location = new Point(num9, num10);
                             this.peoArray[t - 1].SizeMode = PictureBoxSizeMode.AutoSize;
                             if (!calendar_main_panel.Visible)
@@ -739,8 +739,8 @@ namespace RTLS
                             // Registers carry the displayed icon position plus 13. After a
                             // smoothed step they hold the intermediate point, not the computed
                             // target.
-                            slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 2)] = (ushort)((ushort)(num19 + 13));
-                            slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 3)] = (ushort)((ushort)(num20 + 13));
+                            slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 2)] = (ushort)(num19 + 13);
+                            slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 3)] = (ushort)(num20 + 13);
                             this.peoArray[t - 1].Location = new Point(num19, num20);
                             this.peoArray[t - 1].SizeMode = PictureBoxSizeMode.AutoSize;
                             if (!calendar_main_panel.Visible)
@@ -1176,8 +1176,8 @@ namespace RTLS
                         }
 
 
-                        slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 2)] = (ushort)((ushort)(num19 + 13));
-                        slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 3)] = (ushort)((ushort)(num20 + 13));
+                        slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 2)] = (ushort)(num19 + 13);
+                        slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 3)] = (ushort)(num20 + 13);
                         this.peoArray[t - 1].Location = new Point(num19, num20);
                         this.peoArray[t - 1].SizeMode = PictureBoxSizeMode.AutoSize;
                         if (!calendar_main_panel.Visible)
@@ -1579,8 +1579,8 @@ namespace RTLS
                         }
 
 
-                        slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 2)] = (ushort)((ushort)(num19 + 13));
-                        slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 3)] = (ushort)((ushort)(num20 + 13));
+                        slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 2)] = (ushort)(num19 + 13);
+                        slave.DataStore.InputRegisters[0x4ba + (((t - 1) * 6) + 3)] = (ushort)(num20 + 13);
                         this.peoArray[t - 1].Location = new Point(num19, num20);
                         this.peoArray[t - 1].SizeMode = PictureBoxSizeMode.AutoSize;
                         if (!calendar_main_panel.Visible)
