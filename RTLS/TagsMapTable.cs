@@ -76,9 +76,9 @@ namespace RTLS
 			TagsMapTable._DebugLogger.SetFileName(this.LogPathFileName);
 			this.ports = SerialPort.GetPortNames();
 			Array.Sort<string>(this.ports);
-			foreach (string text in this.ports)
+			foreach (string portName in this.ports)
 			{
-				this.COM_list.Items.Add(text);
+				this.COM_list.Items.Add(portName);
 			}
 			if (this.ports.Length > 0)
 			{
@@ -113,9 +113,9 @@ namespace RTLS
 				string text = SetAPI.GetINI("TagSet", "TagNo" + (j + 1).ToString(), "0, ", this.targetPath);
 				if (text.IndexOf(",") != -1)
 				{
-					string[] array2 = text.Split(new char[] { ',' });
-					this.TagsList["TID_r", this.TagsList.Rows.Count - 1].Value = array2[0];
-					this.TagsList["Descrption_r", this.TagsList.Rows.Count - 1].Value = array2[1];
+					string[] idAndDescription = text.Split(new char[] { ',' });
+					this.TagsList["TID_r", this.TagsList.Rows.Count - 1].Value = idAndDescription[0];
+					this.TagsList["Descrption_r", this.TagsList.Rows.Count - 1].Value = idAndDescription[1];
 					text = SetAPI.GetINI("TagType", "TagNo" + (j + 1).ToString(), "--", this.targetPath);
 					this.TagsList["Type_r", this.TagsList.Rows.Count - 1].Value = text;
 					text = SetAPI.GetINI("TagTiming", "TagNo" + (j + 1).ToString(), "N", this.targetPath);
@@ -133,7 +133,7 @@ namespace RTLS
 			{
 				return;
 			}
-			byte[] array = new byte[] { 1, 7 };
+			byte[] handshake = new byte[] { 1, 7 };
 			this.serialPort.PortName = this.ports[this.COM_list.SelectedIndex];
 			this.serialPort.BaudRate = 115200;
 			this.serialPort.DataBits = 8;
@@ -144,7 +144,7 @@ namespace RTLS
 			{
 				this.serialPort.Open();
 				SerialEvents.DataReceivedPump.Start(this.serialPort);
-				this.serialPort.Write(array, 0, array.Length);
+				this.serialPort.Write(handshake, 0, handshake.Length);
 			}
 			catch (Exception ex)
 			{
