@@ -177,8 +177,7 @@ namespace RTLS
 			{
 				if (this.isCFG)
 				{
-					TagsMapTable.isCFGOK isCFGOK = new TagsMapTable.isCFGOK(this.isCFGOK_Display);
-					base.Invoke(isCFGOK);
+					base.Invoke(new TagsMapTable.isCFGOK(this.isCFGOK_Display));
 					return;
 				}
 				Thread.Sleep(1);
@@ -216,25 +215,25 @@ namespace RTLS
 			{
 				return;
 			}
-			byte[] array = new byte[bytesToRead];
-			this.serialPort.Read(array, 0, bytesToRead);
+			byte[] received = new byte[bytesToRead];
+			this.serialPort.Read(received, 0, bytesToRead);
 			if (!this.isCFG)
 			{
 				// Until the device is confirmed, only a six-byte reply whose second byte is 135
 				// sets isCFG. Any other data is read and dropped.
-				if (array.Length == 6 && array[1] == 135)
+				if (received.Length == 6 && received[1] == 135)
 				{
 					this.isCFG = true;
 				}
 				return;
 			}
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < received.Length; i++)
 			{
 				// Bytes are gathered into an eight-byte frame. A zero byte at any position before
 				// the eighth restarts the frame from slot 0, so only the last byte of a frame may
 				// be zero.
-				this.resArray[(int)this.resIndex] = array[i];
-				if (array[i] == 0 && this.resIndex != 7)
+				this.resArray[this.resIndex] = received[i];
+				if (received[i] == 0 && this.resIndex != 7)
 				{
 					this.resIndex = 0;
 				}
@@ -250,18 +249,18 @@ namespace RTLS
 				return;
 			}
 			this.resIndex = 0;
-			string text = "";
+			string tagId = "";
 			string text2;
 			try
 			{
 				// The tag ID is bytes 2 and 3 as four uppercase hex digits. For example, 0x1A and
 				// 0x05 give "1A05". This string is matched against TID_r and saved to the INI
 				// file.
-				text = string.Format("{0:X2}{1:X2}", this.resArray[2], this.resArray[3]);
+				tagId = string.Format("{0:X2}{1:X2}", this.resArray[2], this.resArray[3]);
 			}
 			catch (Exception ex)
 			{
-				string text3 = string.Concat(new string[]
+				string timestamp = string.Concat(new string[]
 				{
 					DateTime.Now.ToString("yyyy"),
 					"/",
@@ -275,7 +274,7 @@ namespace RTLS
 					":",
 					DateTime.Now.ToString("ss")
 				});
-				text2 = text3 + ", Error: " + ex.ToString() + "\r\n";
+				text2 = timestamp + ", Error: " + ex.ToString() + "\r\n";
 				TagsMapTable._DebugLogger.WriteLog(text2);
 				return;
 			}
@@ -284,15 +283,15 @@ namespace RTLS
 			// written back to the device, although _isModify has already been set above.
 			for (int i = 0; i < this.MaxTag; i++)
 			{
-				if (this.TagsList["TID_r", i].Value.ToString().Equals(text))
+				if (this.TagsList["TID_r", i].Value.ToString().Equals(tagId))
 				{
 					if (this.language_index == 0)
 					{
-						this.prompt_str.Text = text + " 已設置於軟體!";
+						this.prompt_str.Text = tagId + " 已設置於軟體!";
 					}
 					else
 					{
-						this.prompt_str.Text = text + " Has been set!";
+						this.prompt_str.Text = tagId + " Has been set!";
 					}
 					this.clean_timer.Enabled = true;
 					return;
@@ -300,24 +299,24 @@ namespace RTLS
 			}
 			if (this.language_index == 0)
 			{
-				this.prompt_str.Text = text + " 已設置於軟體!";
+				this.prompt_str.Text = tagId + " 已設置於軟體!";
 			}
 			else
 			{
-				this.prompt_str.Text = text + " Has been set!";
+				this.prompt_str.Text = tagId + " Has been set!";
 			}
 			// clean_timer has a 10000 ms interval, so the prompt clears after ten seconds.
 			this.clean_timer.Enabled = true;
-			byte b;
+			byte typeBits;
 			try
 			{
 				// The low three bits of byte 5 select the type label: 1 gives T01, 2 gives T02, 3
 				// gives T11, and anything else gives "--".
-				b = (byte)(this.resArray[5] & 7);
+				typeBits = (byte)(this.resArray[5] & 7);
 			}
 			catch (Exception ex2)
 			{
-				string text4 = string.Concat(new string[]
+				string timestamp = string.Concat(new string[]
 				{
 					DateTime.Now.ToString("yyyy"),
 					"/",
@@ -331,17 +330,16 @@ namespace RTLS
 					":",
 					DateTime.Now.ToString("ss")
 				});
-				text2 = text4 + ", Error: " + ex2.ToString() + "\r\n";
+				text2 = timestamp + ", Error: " + ex2.ToString() + "\r\n";
 				TagsMapTable._DebugLogger.WriteLog(text2);
 				return;
 			}
 			text2 = "";
-			byte b2 = b;
-			if (b2 != 1)
+			if (typeBits != 1)
 			{
-				if (b2 != 2)
+				if (typeBits != 2)
 				{
-					if (b2 != 3)
+					if (typeBits != 3)
 					{
 						text2 = "--";
 					}
@@ -365,21 +363,19 @@ namespace RTLS
 			// and flag, so the numbers stay 1..N in grid order.
 			this.TagsList["No_r", this.TagsList.Rows.Count - 1].Value = this.TagsList.Rows.Count.ToString();
 			this.TagsList["Type_r", this.TagsList.Rows.Count - 1].Value = text2;
-			this.TagsList["TID_r", this.TagsList.Rows.Count - 1].Value = text;
+			this.TagsList["TID_r", this.TagsList.Rows.Count - 1].Value = tagId;
 			this.TagsList["Descrption_r", this.TagsList.Rows.Count - 1].Value = "";
 			this.TagsListforChecked["isChecked_r", this.TagsListforChecked.Rows.Count - 1].Value = "N";
 			// This is written back to the device after each new tag is registered. Bytes 2 to 4
 			// carry tags_channel, tags_power and tags_cycle; the other bytes stay as listed.
-			byte[] array2 = new byte[] { 8, 94, 0, 0, 0, 0, 0, 0, 1 };
-			array2[2] = this.tags_channel;
-			array2[3] = this.tags_power;
-			array2[4] = this.tags_cycle;
-			byte[] array3 = array2;
-			this.serialPort.Write(array3, 0, array3.Length);
+			byte[] settingsFrame = new byte[] { 8, 94, 0, 0, 0, 0, 0, 0, 1 };
+			settingsFrame[2] = this.tags_channel;
+			settingsFrame[3] = this.tags_power;
+			settingsFrame[4] = this.tags_cycle;
+			this.serialPort.Write(settingsFrame, 0, settingsFrame.Length);
 			// MaxTag follows the row count, and the duplicate check above loops up to MaxTag, so
 			// it must grow with each added row.
-			int num = this.MaxTag + 1;
-			this.MaxTag = num;
+			this.MaxTag++;
 		}
 
 		private void Settings_FormClosing(object sender, FormClosingEventArgs e)
