@@ -433,17 +433,17 @@ namespace RTLS
 			// Only the description column opens the editor; other cell clicks just select the row.
 			if (e.RowIndex >= 0 && e.ColumnIndex == 1)
 			{
-				this.form_obj = new TagsDescrption();
-				this.form_obj.language_index = this.language_index;
-				this.form_obj.DescrptionStr = this.TagsList["Descrption_r", e.RowIndex].Value.ToString();
-				if (this.form_obj.ShowDialog() == DialogResult.OK)
+				this.descriptionForm = new TagsDescrption();
+				this.descriptionForm.language_index = this.language_index;
+				this.descriptionForm.DescrptionStr = this.TagsList["Descrption_r", e.RowIndex].Value.ToString();
+				if (this.descriptionForm.ShowDialog() == DialogResult.OK)
 				{
-					if (this.TagsList["Descrption_r", e.RowIndex].Value.ToString() != this.form_obj.DescrptionStr)
+					if (this.TagsList["Descrption_r", e.RowIndex].Value.ToString() != this.descriptionForm.DescrptionStr)
 					{
 						// A changed description resets the tag's timing flag to "N".
 						this.TagsListforChecked["isChecked_r", e.RowIndex].Value = "N";
 					}
-					this.TagsList["Descrption_r", e.RowIndex].Value = this.form_obj.DescrptionStr;
+					this.TagsList["Descrption_r", e.RowIndex].Value = this.descriptionForm.DescrptionStr;
 					this._isModify = true;
 				}
 			}
@@ -864,7 +864,7 @@ namespace RTLS
 
 		private bool _isModify;
 
-		private TagsDescrption form_obj;
+		private TagsDescrption descriptionForm;
 
 		private int SelectIndex;
 
