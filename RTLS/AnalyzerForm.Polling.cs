@@ -18,28 +18,28 @@ namespace RTLS
         {
             // Trilateration of tag TID from three circles, each centred at a router position
             // shifted by +50 with radius temp_r. Example: centres (50,50), (150,50), (50,150) with
-            // d² of 2500, 6500, 4500 give T_81=-16000, T_85=-18000, T_86=T_89=-100, T_87=T_88=0,
+            // d² of 2500, 6500, 4500 give rhs12=-16000, rhs13=-18000, dx12=dy13=-100, dx13=dy12=0,
             // so the point is (80, 90).
             double d1 = temp_r[R1 - 1];
             double d2 = temp_r[R2 - 1];
             double d3 = temp_r[R3 - 1];
             // Subtracting circle R1's equation from circle R2's removes the x² and y² terms,
-            // leaving a linear equation whose right-hand side is this constant. T_85 does the same
+            // leaving a linear equation whose right-hand side is this constant. rhs13 does the same
             // for R3.
-            double T_81 = ((d2 * d2) - (d1 * d1) + (((Px[R1 - 1] + 50) * (Px[R1 - 1] + 50)) - ((Px[R2 - 1] + 50) * (Px[R2 - 1] + 50))) + (((Py[R1 - 1] + 50) * (Py[R1 - 1] + 50)) - ((Py[R2 - 1] + 50) * (Py[R2 - 1] + 50))));
-            double T_85 = ((d3 * d3) - (d1 * d1) + (((Px[R1 - 1] + 50) * (Px[R1 - 1] + 50)) - ((Px[R3 - 1] + 50) * (Px[R3 - 1] + 50))) + (((Py[R1 - 1] + 50) * (Py[R1 - 1] + 50)) - ((Py[R3 - 1] + 50) * (Py[R3 - 1] + 50))));
-            // The +50 shift cancels in these differences but not in the squared terms of T_81 and
-            // T_85.
-            int T_86 = (Px[R1 - 1] + 50) - (Px[R2 - 1] + 50);
-            int T_87 = (Px[R1 - 1] + 50) - (Px[R3 - 1] + 50);
-            int T_88 = (Py[R1 - 1] + 50) - (Py[R2 - 1] + 50);
-            int T_89 = (Py[R1 - 1] + 50) - (Py[R3 - 1] + 50);
+            double rhs12 = ((d2 * d2) - (d1 * d1) + (((Px[R1 - 1] + 50) * (Px[R1 - 1] + 50)) - ((Px[R2 - 1] + 50) * (Px[R2 - 1] + 50))) + (((Py[R1 - 1] + 50) * (Py[R1 - 1] + 50)) - ((Py[R2 - 1] + 50) * (Py[R2 - 1] + 50))));
+            double rhs13 = ((d3 * d3) - (d1 * d1) + (((Px[R1 - 1] + 50) * (Px[R1 - 1] + 50)) - ((Px[R3 - 1] + 50) * (Px[R3 - 1] + 50))) + (((Py[R1 - 1] + 50) * (Py[R1 - 1] + 50)) - ((Py[R3 - 1] + 50) * (Py[R3 - 1] + 50))));
+            // The +50 shift cancels in these differences but not in the squared terms of rhs12 and
+            // rhs13.
+            int dx12 = (Px[R1 - 1] + 50) - (Px[R2 - 1] + 50);
+            int dx13 = (Px[R1 - 1] + 50) - (Px[R3 - 1] + 50);
+            int dy12 = (Py[R1 - 1] + 50) - (Py[R2 - 1] + 50);
+            int dy13 = (Py[R1 - 1] + 50) - (Py[R3 - 1] + 50);
 
-            // Cramer's rule on the two linear equations 2x·T_86 + 2y·T_88 = T_81 and 2x·T_87 +
-            // 2y·T_89 = T_85. The denominator is zero when the three shifted router centres lie on
+            // Cramer's rule on the two linear equations 2x·dx12 + 2y·dy12 = rhs12 and 2x·dx13 +
+            // 2y·dy13 = rhs13. The denominator is zero when the three shifted router centres lie on
             // one line. The (int) cast truncates toward zero.
-            PxPoint[TID - 1][Point] = (int)((T_81 * T_89 - T_85 * T_88) / (2 * T_89 * T_86 - 2 * T_88 * T_87));
-            PyPoint[TID - 1][Point] = (int)((T_81 * T_87 - T_85 * T_86) / (2 * T_87 * T_88 - 2 * T_86 * T_89));
+            PxPoint[TID - 1][Point] = (int)((rhs12 * dy13 - rhs13 * dy12) / (2 * dy13 * dx12 - 2 * dy12 * dx13));
+            PyPoint[TID - 1][Point] = (int)((rhs12 * dx13 - rhs13 * dx12) / (2 * dx13 * dy12 - 2 * dx12 * dy13));
         }
 
         //20141002 add quadratic 
