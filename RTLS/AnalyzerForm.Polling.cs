@@ -263,7 +263,7 @@ namespace RTLS
 
         private bool isbeeLine(uint TID, uint[] assTable, double range)
         {
-            uint target = 0;
+            uint leftmost = 0;
             double thetal;
             double[] thetal_diff = new double[2];
             int i;
@@ -274,25 +274,25 @@ namespace RTLS
             for (int j = 0; j < 3; j++)
             {
                 if (j == 0)
-                    target = assTable[j];
+                    leftmost = assTable[j];
                 else
                 {
-                    if (Px[Maxfive_rssipos[TID - 1][target + fieldStartIndex - 1] - 1]
+                    if (Px[Maxfive_rssipos[TID - 1][leftmost + fieldStartIndex - 1] - 1]
                       > Px[Maxfive_rssipos[TID - 1][assTable[j] + fieldStartIndex - 1] - 1])
-                        target = assTable[j];
+                        leftmost = assTable[j];
                 }
             }
             i = 0;
             for (int j = 0; j < 3; j++)
             {
-                if (assTable[j] != target)
+                if (assTable[j] != leftmost)
                 {
                     thetal = Math.Asin((int)(Py[Maxfive_rssipos[TID - 1][assTable[j] + fieldStartIndex - 1] - 1]
-                                    - Py[Maxfive_rssipos[TID - 1][target + fieldStartIndex - 1] - 1])
+                                    - Py[Maxfive_rssipos[TID - 1][leftmost + fieldStartIndex - 1] - 1])
                                     / Math.Sqrt(Math.Pow((int)(Px[Maxfive_rssipos[TID - 1][assTable[j] + fieldStartIndex - 1] - 1])
-                                    - Px[Maxfive_rssipos[TID - 1][target + fieldStartIndex - 1] - 1], 2)
+                                    - Px[Maxfive_rssipos[TID - 1][leftmost + fieldStartIndex - 1] - 1], 2)
                                     + Math.Pow((int)(Py[Maxfive_rssipos[TID - 1][assTable[j] + fieldStartIndex - 1] - 1])
-                                       - Py[Maxfive_rssipos[TID - 1][target + fieldStartIndex - 1] - 1], 2)));
+                                       - Py[Maxfive_rssipos[TID - 1][leftmost + fieldStartIndex - 1] - 1], 2)));
                     thetal_diff[i] = thetal * 180d / Math.PI;
                     i++;
                 }
@@ -516,7 +516,7 @@ namespace RTLS
                     byte[] cmd = new byte[13];
                     byte[] revData = new byte[8];
                     ushort CRCFull;
-                    ushort CRCHalf;
+                    ushort tagId;
                     CRCFull = 0xFFFF;
                     try
                     {
@@ -533,9 +533,9 @@ namespace RTLS
                         cmd[6] = 0x04;
                         // The TID_r cell text is parsed as hexadecimal. A non-hex value throws and
                         // is logged by the catch below.
-                        CRCHalf = Convert.ToUInt16(TagsList["TID_r", SelectFocusIndex].Value.ToString(), 16);
-                        cmd[7] = (byte)((CRCHalf >> 8) & 0x00FF);
-                        cmd[8] = (byte)(CRCHalf & 0x00FF);
+                        tagId = Convert.ToUInt16(TagsList["TID_r", SelectFocusIndex].Value.ToString(), 16);
+                        cmd[7] = (byte)((tagId >> 8) & 0x00FF);
+                        cmd[8] = (byte)(tagId & 0x00FF);
                         cmd[9] = 0x81;
                         cmd[10] = 0x00;
                         for (int i = 0; i < 11; i++)
@@ -595,7 +595,7 @@ namespace RTLS
                     _Record.WriteLog(string.Format(" totalReceiver={0} \r\n", totalReceiver));
                     byte[] cmd = new byte[11];
                     byte[] revData = new byte[8];
-                    int tmp_i = 0;
+                    int retryCount = 0;
                     for (int i = startIndex; i < startIndex + pointNum; i++)
                     {
                         ushort CRCFull;
@@ -641,12 +641,12 @@ namespace RTLS
                             {
                                 comPoll[polltask_index].serialPort.DiscardInBuffer();
                                 System.Threading.Thread.Sleep(20);
-                                // Repeats the same router once after a timeout. tmp_i is not reset
+                                // Repeats the same router once after a timeout. retryCount is not reset
                                 // per router, so the whole pass allows only one retry.
-                                if (tmp_i < 1)
+                                if (retryCount < 1)
                                 {
                                     i--;
-                                    tmp_i++;
+                                    retryCount++;
                                 }
                                 _Record.WriteLog(string.Format("Clean Router[{0}] Buffer Timeout\r\n", i));
 
