@@ -143,8 +143,7 @@ namespace RTLS
             // RSSI is stored offset by 256, so subtracting 256 gives the signed level. Example:
             // rssi 200 with translation -35 gives 10^((-56+35)/-21) = 10. Divided by 90 and
             // multiplied by convertPixel 900, that is 100.
-            double pn = Math.Pow(10, ((nodeinfo[TID - 1].rssi[RID - 1] - 256) - translation) / -21) / 90 * convertPixel;
-            return pn;
+            return Math.Pow(10, ((nodeinfo[TID - 1].rssi[RID - 1] - 256) - translation) / -21) / 90 * convertPixel;
         }
 
         //20141002 add
@@ -154,10 +153,9 @@ namespace RTLS
             double co = 0;
             double r;
             double ri;
-            uint T_n = Type;
             // Types 3 to 5 take the exponent from the configuration text. A parse failure, or any
             // other Type, falls back to 0.020. double.Parse follows the current culture.
-            switch (T_n)
+            switch (Type)
             {
                 case 3:
                     try
