@@ -34,11 +34,11 @@ namespace RTLS
             int rssiTemp = 0, findex = 0;
             int invalidCount = 0;
             uint Mconvert_tid = 0, R_id = 0;
-            int[] init_val = new int[5];
+            int[] rankedRssi = new int[5];
             int validCount, points;
-            int x_var, y_var, x_var2, y_var2, xtemp, ytemp;
+            int x_var, y_var, x_var2, y_var2, firstIdx, secondIdx;
             double xlevel, ylevel, xratio, yratio;
-            uint labelset;
+            uint slot;
             bool isEQ;
 
             if (this.InvokeRequired)
@@ -60,7 +60,7 @@ namespace RTLS
                 // picture boxes and labels it touches.
                 return;
             }
-            x_var = y_var = x_var2 = y_var2 = xtemp = ytemp = 0;
+            x_var = y_var = x_var2 = y_var2 = firstIdx = secondIdx = 0;
             isEQ = false;
             DateTime dt = DateTime.Now;
             h = dt.ToString("HH");
@@ -207,9 +207,9 @@ namespace RTLS
                     latestid = ((int)Mconvert_tid);
                     id = 0;
 
-                    // init_val and the selected group are cleared per record, since they only hold
+                    // rankedRssi and the selected group are cleared per record, since they only hold
                     // values for the round being positioned.
-                    init_val[0] = init_val[1] = init_val[2] = init_val[3] = init_val[4] = 0;
+                    rankedRssi[0] = rankedRssi[1] = rankedRssi[2] = rankedRssi[3] = rankedRssi[4] = 0;
        
                     Selected_groupNum = 0;
 
@@ -392,7 +392,7 @@ namespace RTLS
                             /*Point confirmation*/
                             rssiTemp = 0;
                             findex = 0;
-                            // At most five ranks are used, matching the five entries of init_val
+                            // At most five ranks are used, matching the five entries of rankedRssi
                             // and the largest method below.
                             validCount = sampleCount[latestid - 1];
                             _Record.WriteLog(String.Format("-----sampleCount={0}!!------\r\n", sampleCount[latestid - 1]));
@@ -427,7 +427,7 @@ namespace RTLS
                             // overwrite receiver 1's value before it is read as rank 2.
                             for (index = 0; index < validCount; index++)
                             {
-                                init_val[index] = nodeinfo[latestid - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[index] - 1];
+                                rankedRssi[index] = nodeinfo[latestid - 1].rssi[groupinfo[Selected_groupNum].groupOfRouter[index] - 1];
                             }
                             // After this, rssi[0] is the strongest in the group, rssi[1] the next,
                             // and so on. The rank lookups below read this layout through an alg
@@ -435,7 +435,7 @@ namespace RTLS
                             // values of receivers 1, 2, ... for this round.
                             for (index = 0; index < validCount; index++)
                             {
-                                nodeinfo[latestid - 1].rssi[index] = init_val[index];
+                                nodeinfo[latestid - 1].rssi[index] = rankedRssi[index];
                             }
 
                             //determine which method based on time sample quantity
@@ -534,10 +534,10 @@ namespace RTLS
                                 {
                                     _Record.WriteLog("-----------2 Routers method!------------\r\n");
                                     TolerantCount[latestid - 1] = 0;
-                                    // xtemp and ytemp are zero-based indexes of the strongest and
+                                    // firstIdx and secondIdx are zero-based indexes of the strongest and
                                     // second strongest receivers.
-                                    xtemp = maxRSSI_pos[latestid - 1][0] - 1;
-                                    ytemp = maxRSSI_pos[latestid - 1][1] - 1;
+                                    firstIdx = maxRSSI_pos[latestid - 1][0] - 1;
+                                    secondIdx = maxRSSI_pos[latestid - 1][1] - 1;
                                     // Both strengths are negative; dividing by leveld scales them
                                     // before the power is taken.
                                     xlevel = maxRSSI_value[latestid - 1][0] / leveld;
@@ -556,15 +556,15 @@ namespace RTLS
                                     // receiver at X 100 and a weak one at X 200 give (200 - 100) *
                                     // 0.3 + 100 + 50 = 180. That is 30% of the way from the strong
                                     // receiver, plus the +50 offset.
-                                    if (Px[xtemp] > Px[ytemp])
-                                        x_var = ((int)((Px[xtemp] - Px[ytemp]) * xratio)) + Px[ytemp] + 50;
+                                    if (Px[firstIdx] > Px[secondIdx])
+                                        x_var = ((int)((Px[firstIdx] - Px[secondIdx]) * xratio)) + Px[secondIdx] + 50;
                                     else
-                                        x_var = ((int)((Px[ytemp] - Px[xtemp]) * yratio)) + Px[xtemp] + 50;
+                                        x_var = ((int)((Px[secondIdx] - Px[firstIdx]) * yratio)) + Px[firstIdx] + 50;
 
-                                    if (Py[xtemp] > Py[ytemp])
-                                        y_var = ((int)((Py[xtemp] - Py[ytemp]) * xratio)) + Py[ytemp] + 50;
+                                    if (Py[firstIdx] > Py[secondIdx])
+                                        y_var = ((int)((Py[firstIdx] - Py[secondIdx]) * xratio)) + Py[secondIdx] + 50;
                                     else
-                                        y_var = ((int)((Py[ytemp] - Py[xtemp]) * yratio)) + Py[xtemp] + 50;
+                                        y_var = ((int)((Py[secondIdx] - Py[firstIdx]) * yratio)) + Py[firstIdx] + 50;
 
 
                                     if (peoArray[latestid - 1] == null)
@@ -1624,13 +1624,13 @@ namespace RTLS
                             }
                             /*------------------------------------------------------------*/
                             close_round:
-                            for (labelset = 1; labelset <= (totalReceiver + totalBeacon); labelset++)
+                            for (slot = 1; slot <= (totalReceiver + totalBeacon); slot++)
                             {
                                 // Every receiver and beacon slot is set to the positioned round,
                                 // so this round is not positioned again. The next trigger needs a
                                 // receiver to store a later round and then report the one after
                                 // it.
-                                nodeinfo[latestid - 1].sn[labelset - 1] = update_sn[latestid - 1];
+                                nodeinfo[latestid - 1].sn[slot - 1] = update_sn[latestid - 1];
                             }
                         }
                     }
